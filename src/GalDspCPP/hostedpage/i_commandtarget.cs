@@ -1,0 +1,804 @@
+using StudioLineDB;
+using StudioLineMW;
+using StudioLineUI;
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Threading;
+
+internal unsafe partial class Module1 {
+    internal static void bda() {
+        WPFPageHost.hostedPage.mc.SelectMetaTab();
+    }
+
+    internal static void bdb() {
+        WPFPageHost.hostedPage.mc.SelectKeywordsTab();
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bdc() {
+        return WPFPageHost.hostedPage.mc.IsEnhanceTabSelected();
+    }
+
+    internal static void bdd() {
+        WPFPageHost.hostedPage.mc.SelectEnhanceTab(true);
+    }
+
+    internal static int bde([MarshalAs(UnmanagedType.U1)] bool bIncludeBottomBar) {
+        return WPFPageHost.hostedPage.mc.GetToolbarHeight(bIncludeBottomBar);
+    }
+
+    internal static void bdf(sbyte* strCulture) {
+        WPFPageHost.hostedPage.mc.SetUICulture(new string(strCulture));
+    }
+
+    internal static void bdg([MarshalAs(UnmanagedType.U1)] bool bModified) {
+        if (vr != bModified) {
+            WPFPageHost.hostedPage.mc.SetPageModifiedIcon(bModified);
+            vr = bModified;
+        }
+    }
+
+    internal static void bdh(sbyte* Tip) {
+        WPFPageHost.hostedPage.mc.SetRedoTip(new string(Tip));
+    }
+
+    internal static void bdi(sbyte* Tip) {
+        WPFPageHost.hostedPage.mc.SetUndoTip(new string(Tip));
+    }
+
+    internal static void bdk(sbyte* xml, [MarshalAs(UnmanagedType.U1)] bool bIsFontPropertyCopyMode) {
+        WPFPageHost.hostedPage.mc.UpdateTextEditorToolbar(new string(xml), bIsFontPropertyCopyMode);
+    }
+
+    internal static void bdl([MarshalAs(UnmanagedType.U1)] bool bON) {
+        WPFPageHost.hostedPage.mc.TextEditorCopyMode = bON;
+    }
+
+    internal static void bdm(sbyte* str) {
+        WPFPageHost.hostedPage.mc.SortCriteriaString(new string(str));
+    }
+
+    internal static void bdn(int nUIRoomValue) {
+        WPFPageHost.hostedPage.mc.Room = (StudioLineRoom)nUIRoomValue;
+    }
+
+    internal static void bdo(int nPercent, sbyte* szToolTip) {
+	    if (WPFPageHost.s_bHostedPageInitialized) {
+            if (nPercent >= 0) {
+                WPFPageHost.hostedPage.mc.ProcessorUsage = nPercent;
+            }
+		    if (szToolTip != null) {
+                WPFPageHost.hostedPage.mc.ProcessorUsageTooltip = new string(szToolTip);
+            }
+	    }
+    }
+
+    internal static void bdp(sbyte* szToolTip) {
+        if (WPFPageHost.s_bHostedPageInitialized && szToolTip != null) {
+            WPFPageHost.hostedPage.mc.ProcessorUsageTooltip =  new string(szToolTip);
+        }
+    }
+
+    internal static void bdq() {
+        if (WPFPageHost.s_bHostedPageInitialized) {
+            WPFPageHost.hostedPage.mc.VariablesModified();
+        }
+    }
+
+    internal static void bdr([MarshalAs(UnmanagedType.U1)] bool isIAFilter) {
+        WPFPageHost.hostedPage.mc.InIAFilterMode = isIAFilter;
+    }
+
+    internal static void bds() {
+        WPFPageHost.hostedPage.mc.SelectTimeLineTab();
+    }
+
+    internal static void bdt() {
+        WPFPageHost.hostedPage.mc.SelectOrgTab();
+    }
+
+    internal static void bdu(ATL.CString* Fname) {
+        bva(Fname);
+    }
+
+    internal static void bea(int Mode) {
+        WPFPageHost.hostedPage.mc.UpdateTimeLineViewMode(Mode);
+    }
+
+    internal static void bec(int nImageID) {
+    }
+
+    internal static void bed() {
+		WPFPageHost.hostedPage.mc.ViewGalleryMode ();
+	}
+
+    internal static void bef(int nInitialDirID) {
+        WPFPageHost.hostedPage.mc.BottomBarVar.ShowIASettings(nInitialDirID);
+    }
+
+    internal static void beg(int nDirID, sbyte* szAlbumName) {
+        string szTemp = new string(szAlbumName);
+
+	    WPFPageHost.hostedPage.mc.SetFolderInfo (nDirID, szTemp);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bei() {
+        return WPFPageHost.hostedPage.mc.IsIndexerRunning();
+    }
+
+    internal static void bej() {
+        WPFPageHost.hostedPage.mc.RefreshClients ();
+		WPFPageHost.hostedPage.mc.RefreshGUI ();
+    }
+
+    internal static void bek([MarshalAs(UnmanagedType.U1)] bool bEnable) {
+        WPFPageHost.hostedPage.mc.CommandsDisabled = bEnable;
+    }
+
+    internal static void bel([MarshalAs(UnmanagedType.U1)] bool bDisable) {
+        WPFPageHost.hostedPage.mc.RoomSwitchDisabled = bDisable;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bem() {
+        return WPFPageHost.hostedPage.mc.IsRightBarVisible();
+    }
+
+    internal static void ben(int nImageID, sbyte* szFileName, sbyte* RAWParam, sbyte* szFilter) {
+	    String fname = new string(szFileName);
+	    String raw = new string (RAWParam);
+	    String filterStr = new string(szFilter);
+	    
+        WPFPageHost.hostedPage.mc.SetFilterParam (nImageID, fname, raw, filterStr);
+    }
+
+    internal static void beo(int nImageID, sbyte* strName, int nSizeX, int nSizeY) {
+        WPFPageHost.hostedPage.mc.SetNameAndSize (nImageID, new string(strName), nSizeX, nSizeY);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bep() {
+        return WPFPageHost.hostedPage.mc.IsCropDialogVisible ();
+    }
+
+    internal static void beq() {
+        WPFPageHost.hostedPage.mc.ShowCropDialog ();
+    }
+
+    internal static void ber() {
+        WPFPageHost.hostedPage.mc.HideCropDialog ();
+    }
+
+    internal static void bes([MarshalAs(UnmanagedType.U1)] bool bShow) {
+        WPFPageHost.hostedPage.mc.ShowHint (bShow);
+    }
+
+    internal static void bet(sbyte* Header, sbyte* szText, [MarshalAs(UnmanagedType.U1)] bool ShowGetNeverShowAgain, sbyte* Help, int GoBtn, sbyte* GoBtnText) {
+        WPFPageHost.hostedPage.mc.HintInfoText(new string(Header), new string(szText), ShowGetNeverShowAgain, new string(Help), GoBtn, new string(GoBtnText));
+    }
+
+    internal static void bew() {
+        WPFPageHost.hostedPage.mc.SetFocusToAutoComplete();
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bex() {
+        return WPFPageHost.hostedPage.mc.IsVariablesListThere();
+    }
+
+    internal static void bey() {
+        WPFPageHost.hostedPage.mc.HideVariables();
+    }
+
+    internal static void bez(sbyte* str) {
+        string strTemp = new string(str);
+        WPFPageHost.hostedPage.mc.BottomBarVar.CurrentDirName = strTemp;
+    }
+
+    internal static void bfb(int nImageID, int nCallerID) {
+        WPFPageHost.hostedPage.mc.OpenImageViewer (nImageID, nCallerID);
+    }
+
+    internal static void bfc(IStream* stream) {
+	    if (stream != null) {
+            IntPtr idpt = new IntPtr((void*)stream);
+            object obj = Marshal.GetObjectForIUnknown(idpt);
+            WPFPageHost.hostedPage.mc.SetPreviewOrigPic (obj);
+	    }
+	    else {
+		    WPFPageHost.hostedPage.mc.SetPreviewOrigPicNotFound ();
+        }     
+    }
+
+    internal static void bfd(IStream* stream) {
+	    if (stream != null) {
+            IntPtr idpt = new IntPtr((void*)stream);
+            object obj = Marshal.GetObjectForIUnknown(idpt);
+            WPFPageHost.hostedPage.mc.SetPreviewFilteredPic (obj);
+	    }	    
+    }
+
+    internal static void bfe(int nImageID, int CX, int CY, int LoadSizeCX, int LoadSizeCY) {
+        WPFPageHost.hostedPage.mc.SetPreviewFilteredSize (nImageID, CX, CY, LoadSizeCX, LoadSizeCY);
+    }
+
+    internal static void bff(int nImageID) {
+        WPFPageHost.hostedPage.mc.UpdateFilter (nImageID);
+    }
+
+    internal static void bfg(int nImageID, int nCallerID) {
+        WPFPageHost.hostedPage.mc.SelectPreviewPic (nImageID, nCallerID);
+    }
+
+    internal static int bfh() {
+        return WPFPageHost.hostedPage.mc.GetPreviewedImageID();
+    }
+    
+
+    internal static void bfj(int nImgID) {
+        WPFPageHost.hostedPage.mc.DescriptorsChangedForImage (nImgID);
+    }
+
+    internal static void bfl(int X, int Y) {
+        WPFPageHost.hostedPage.mc.ShowSlideShowControls(X, Y);
+    }
+
+    internal static void bfm() {
+        WPFPageHost.hostedPage.mc.CloseSlideShowController ();
+    }
+
+    internal static double bfn() {
+        return WPFPageHost.hostedPage.mc.ScaleFactor;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bfo() {
+        return WPFPageHost.hostedPage.mc.MouseOverImagePreview;
+    }
+
+    internal static void bfp([MarshalAs(UnmanagedType.U1)] bool IsOn) {
+        WPFPageHost.hostedPage.mc.ColorPickerMode = IsOn;
+    }
+
+    internal static void* bfq() {
+        IntPtr h = WPFPageHost.hostedPage.mc.wndPreview.FilteredBitmapHandle();
+
+        return h.ToPointer();
+    }
+
+    internal static int bfy() {
+        StudioLineMainFrame mw;
+	    SLProgress progBar = new SLProgress ();
+        
+        if (WPFPageHost.hostedPage == null) {
+            mw = new StudioLineMainFrame(false);
+            mw.Show();
+		    return progBar.Show (mw.Main);
+	    }
+	    
+	    return progBar.Show(WPFPageHost.hostedPage.mc);
+    }
+
+    internal static void bfz(int ProgBarIdx, int nPos) {
+	    SLProgress progBar = SLProgress.GetProgBar (ProgBarIdx);
+	    if (progBar != null) {
+		    progBar.Position = nPos;
+	    }
+    }
+
+    internal static void bgd(int progBarIdx, [MarshalAs(UnmanagedType.U1)] bool bVisible) {    
+	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
+	    if (progBar != null) {
+		    progBar.ShowHideCancel (bVisible);
+	    }	
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bge(int progBarIdx) {	
+	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
+	    if (progBar != null) {
+		    return progBar.CancelClicked;
+	    }	
+	    return false;
+    }
+
+    internal static void bgf(int progBarIdx) {
+	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
+	    if (progBar != null) {
+		    progBar.DestroyWnd();
+		    SLProgress.RemoveProgBar (progBarIdx);	    
+	    }        
+    }
+
+    internal static void bgi(HWND__* hwnd) {
+	    IntPtr h = new IntPtr((void*)hwnd);
+        MainView.MainFrameHandle = h;
+    }
+
+    internal static void bgj(int x, int y, int cx, int cy) {
+        if (WPFPageHost.Initialized) {
+            WPFPageHost.hostedPage.mc.UpdatePositions();
+        }
+        
+        StudioLineMainFrame.RepositionFrames(x, y, cx, cy);
+    }
+
+    internal static MCTransfer* bgl(MCTransfer* b) {
+        return b;
+    }
+
+    internal static void bgm(MCTransfer* b) {}
+
+    internal static PrintManaged* bha(PrintManaged* b) {
+        return b;
+    }
+    
+    internal static void bhb(PrintManaged* b) {}
+
+    internal static void bhn(SLDBManaged* b, SLDBManaged.SLDBAction eAction) {
+        SLDBCommandArgs cmdArgs = new SLDBCommandArgs(SLRoutedDBEventCommands.Undefined, (object)0);
+        switch (eAction) {
+            case SLDBManaged.SLDBAction.SLDBActionEditComplete:
+                cmdArgs.m_eEventCmd = SLRoutedDBEventCommands.DBChanged;
+                break;
+            case SLDBManaged.SLDBAction.SLDBActionActivate:
+                cmdArgs.m_eEventCmd = SLRoutedDBEventCommands.DBActivated;
+                break;
+        }
+
+        bho(cmdArgs);
+    }
+
+    internal static void bhp(SLDBManaged* b) {}
+
+    internal static std.fx* bjf(std.ga* b, std.fx* g) {
+	    *(int*)g = *(int*)b;
+	    return g;
+    }
+
+    internal static void bjg(std.gd* b) {
+	    ayf (b->_Myhead, 1, 20);
+    }
+
+    internal static std.gd* bji(std.gd* b, std.ge* _Parg) {
+	    b->_Myhead = null;
+	    b->_Mysize = 0;
+	    b->_Myhead = bjm (b);
+	    return b;
+    }
+
+    internal static void bjp(std.ga* b, std.gc* _Rootnode) {
+	    std.gc* leftNode = _Rootnode;
+	    if (_Rootnode->_Isnil == '\0') {
+		    do {
+			    bjp (b, _Rootnode->_Right);
+			    leftNode = _Rootnode->_Left;
+			    bva ((ATL.CString*)&_Rootnode->_Myval);
+			    ayf (_Rootnode, 1, 20);
+			    _Rootnode = leftNode;
+		    }
+		    while (leftNode->_Isnil == '\0');
+	    }
+    }
+
+    internal static void bjv(fy* b) {
+	    fy.CNode* i;
+	    for (i = b->_Myhead; i != null; bva ((ATL.CString*)&i->_Myval.second), i = i->_Next)
+	    {
+	    }
+	    b->_Myhead = null;
+	    b->_Mytail = null;
+	    b->_Mysize = 0;
+	    b->_Pfree = null;
+	    bua (b->_Pfirstblock);
+	    b->_Pfirstblock = null;
+    }
+
+    internal static uint GetPrivateProfileString(sbyte* lpAppName, sbyte* lpKeyName, sbyte* lpDefault, sbyte* lpReturnedString, uint nSize, sbyte* lpFileName) {
+	    return GetPrivateProfileStringA (lpAppName, lpKeyName, lpDefault, lpReturnedString, nSize, lpFileName);
+    }
+
+    internal static ATL.COleDateTimeSpan* bki(ATL.COleDateTime* b, ATL.COleDateTimeSpan* g, ATL.COleDateTime* date) {
+	    double startDate = b->m_dt;
+	    double startValue;
+	    if (startDate > -5.787037037037037E-06) {
+		    startValue = startDate;
+	    }
+	    else {
+		    double startDays = System.Math.Ceiling(startDate);
+		    startValue = startDays - (startDate - startDays);
+	    }
+
+	    double endDate = date->m_dt;
+	    double endValue;
+	    if (endDate > -5.787037037037037E-06) {
+		    endValue = endDate;
+	    }
+	    else {
+		    double endDays = System.Math.Ceiling(endDate);
+		    endValue = endDays - (endDate - endDays);
+	    }
+
+	    double value = startValue - endValue;
+	    g->m_span = value;
+	    g->m_status = 0;
+	    if (value < -3615896.9999999539 || value > 3615896.9999999539) {
+		    g->m_status = 1;
+	    }
+	    return g;
+    }
+
+    internal static void bkk(void* in_pVoid) {
+	    GdipFree (in_pVoid);
+    }
+
+    internal static void* bkl(uint in_size) {
+	    return GdipAlloc (in_size);
+    }
+
+    internal static void bko(Gdiplus.Graphics* b) {
+	    GdipDeleteGraphics (b->nativeGraphics);
+    }
+
+    internal static Gdiplus.Status bkp(Gdiplus.Graphics* b, Gdiplus.TextRenderingHint newMode) {
+	    Gdiplus.Status status = GdipSetTextRenderingHint (b->nativeGraphics, newMode);
+	    Gdiplus.Status result;
+	    if ((uint)status != 0) {
+		    b->lastResult = status;
+		    result = status;
+	    }
+	    else {
+		    result = 0;
+        }
+
+        return result;
+    }
+
+    internal static Gdiplus.Status bkq(Gdiplus.Graphics* b, Gdiplus.InterpolationMode interpolationMode) {
+	    Gdiplus.Status status = GdipSetInterpolationMode (b->nativeGraphics, interpolationMode);
+	    Gdiplus.Status result;
+	    if ((uint)status != 0) {
+		    b->lastResult = status;
+		    result = status;
+	    }
+	    else {
+		    result = 0;
+        }
+
+        return result;
+    }
+
+    internal static Gdiplus.Status bkr(Gdiplus.Graphics* b, Gdiplus.SmoothingMode smoothingMode) {
+	    Gdiplus.Status status = GdipSetSmoothingMode (b->nativeGraphics, smoothingMode);
+	    Gdiplus.Status result;
+	    if ((uint)status != 0) {
+		    b->lastResult = status;
+		    result = status;
+	    }
+	    else {
+		    result = 0;
+        }
+
+        return result;
+    }
+
+    internal static Gdiplus.Status bks(Gdiplus.Graphics* b, Gdiplus.Image* image, int x, int y) {
+	    Gdiplus.GpImage* nativeImage;
+	    if (image != null) {
+		    nativeImage = image->nativeImage;
+	    }
+	    else {
+		    nativeImage = null;
+	    }
+
+	    Gdiplus.Status status = GdipDrawImageI (b->nativeGraphics, nativeImage, x, y);
+	    Gdiplus.Status result;
+	    if ((uint)status != 0) {
+		    b->lastResult = status;
+		    result = status;
+	    }
+	    else {
+		    result = 0;
+        }
+
+        return result;
+    }
+
+    internal static int CreateDirectory(sbyte* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes) {
+        return CreateDirectoryA(lpPathName, lpSecurityAttributes);
+    }
+
+    internal static _bstr_t* blg(_bstr_t* b, sbyte* s) {
+        _bstr_t.Data_t* ptr = (_bstr_t.Data_t*)@new(sizeof(_bstr_t.Data_t));
+        bool flag = false;
+        _bstr_t.Data_t* result;
+        try {
+            if (ptr != null) {
+                ptr->m_RefCount = 0;
+                ptr->m_wReserved = 1;
+                ptr->m_wsz = byg(s);
+                result = ptr;
+                flag = true;
+            }
+            else {
+                result = null;
+                flag = true;
+            }
+        }
+        finally {
+            if (!flag) {
+                delete(ptr, sizeof(_bstr_t.Data_t));
+            }
+        }
+        *(_bstr_t.Data_t**)b = result;
+        if (result == null) {
+            _com_issue_error(-2147024882);
+        }
+
+        return b;
+    }
+
+    internal static void blj(SLWpfFilterPresets* b, CWnd* pWnd) {
+	    bly (b->_mDialog, pWnd);
+	    b->_mbInitialized = 1;
+    }
+
+    internal static void blk(SLWpfFilterPresets* b, int cx, int cy) {
+        if (0 == b->_mbInitialized) {
+            return;
+        }
+		
+	    blx (b->_mDialog, cx, cy);
+    }
+
+    internal static void blm(SLWpfFilterPresets* b) {
+        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+        if ((object)filterPresets != null) {
+            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            dialogControl.ClearFilterPresetList();
+        }
+    }
+
+    internal static void blr(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bPressed) {
+        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+        if ((object)filterPresets != null) {
+            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            dialogControl.SetCopyButtonPressed(bPressed);
+        }
+    }
+
+    internal static void bls(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bEnabled) {
+        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+        if ((object)filterPresets != null) {
+            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            dialogControl.SetSaveButtonState(bEnabled);
+        }
+    }
+
+    [SecuritySafeCritical]
+    internal static StudioLineUI.FilterPresets blt(gh* b) {
+        IntPtr value = new IntPtr(b->h);
+        GCHandle gchandle = (GCHandle)value;
+        return (StudioLineUI.FilterPresets)gchandle.Target;
+    }
+
+    internal static void blx(SLWpfFilterPresetsHost* b, int cx, int cy) {
+	    aya (&b->_mDialog, cx, cy);
+	    HDC__* dc = GetDC (null);
+	    int deviceCaps = GetDeviceCaps (dc, 88);
+	    int deviceCaps2 = GetDeviceCaps (dc, 90);
+	    ReleaseDC (null, dc);
+	    if (deviceCaps > 96) {
+		    ((StudioLineUI.FilterPresets)blz(&b->_mFilterPresets)).SetSizeGrid ((int)((double)cx / deviceCaps * 96.0), (int)((double)cy / deviceCaps2 * 96.0));
+	    }
+	    else {
+		    ((StudioLineUI.FilterPresets)blz(&b->_mFilterPresets)).SetSizeGrid (cx, cy);
+        }
+
+    }
+
+    [SecuritySafeCritical]
+    internal static StudioLineUI.FilterPresets blz(gh* b) {
+        System.IntPtr value = new System.IntPtr(b->h);
+        System.Runtime.InteropServices.GCHandle gchandle = (System.Runtime.InteropServices.GCHandle)value;
+        return (StudioLineUI.FilterPresets)gchandle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static gh* bma(gh* b, StudioLineUI.FilterPresets t) {
+        IntPtr value = new IntPtr(b->h);
+        GCHandle gchandle = (GCHandle)value;
+        gchandle.Target = t;
+        return b;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void bmb(gh* b) {
+        IntPtr value = new IntPtr(b->h);
+        GCHandle gchandle = (GCHandle)value;
+        gchandle.Free();
+        b->h = 0;
+    }
+
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    internal static gh* bmc(gh* b) {
+        System.IntPtr value = (IntPtr)GCHandle.Alloc(null);
+        b->h = (int)value.ToPointer();
+        return b;
+    }
+
+    internal static ZipArchiveM* bmk(ZipArchiveM* b) {
+        *(int*)b = 0;
+        return b;
+    }
+
+    internal static void bml(ZipArchiveM* b) {
+        bmn(b);
+    }
+
+    internal static void bmn(ZipArchiveM* b) {
+        void* p = (void*)(*(int*)b);
+        if (p != null) {
+            IntPtr value = new IntPtr(p);
+            GCHandle gchandle = (GCHandle)value;
+            HMZipArchiveLib.HMZipFile hmzipFile = (HMZipArchiveLib.HMZipFile)gchandle.Target;
+            hmzipFile.Close();
+
+            IDisposable disposable = hmzipFile as IDisposable;
+
+            if (disposable != null) {
+                disposable.Dispose();
+            }
+
+            GCHandle gchandle2 = GCHandle.FromIntPtr((IntPtr)(*(int*)b));
+            gchandle2.Free();
+            *(int*)b = 0;
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool bmo(ZipArchiveM* b) {
+        return (byte)((ZipArchiveM*)(*(void**)b) == null ? 1 : 0) != 0;
+    }
+
+    internal static MCEmailTransfer* bnc(MCEmailTransfer* b) {
+        return b;
+    }
+
+    internal static void bnd(MCEmailTransfer* b) {}
+    
+    internal static int boh(CSLMessageBoxWithCallbackData* pCallbackData) {
+	    int num = s_nThreadsCreatingImages + s_nThreadsUploading;
+	    if (pCallbackData != null && num < 1) {
+            pCallbackData->_mbActivateRequestCloseMessageBoxIfOpen = 1;
+		    pCallbackData->_mlMessageBoxDialogResult = 0;
+	    }
+
+        return num;
+    }
+
+    internal static void boi(std.hf* b) {
+	    ayf (b->_Myhead, 1, 12);
+    }
+
+    internal static void bov(hd* b) {
+	    hd.CNode* i;
+	    for (i = b->_Myhead; i != null; i = i->_Next)
+	    {
+	    }
+
+	    b->_Myhead = null;
+	    b->_Mytail = null;
+	    b->_Mysize = 0;
+	    b->_Pfree = null;
+	    bua (b->_Pfirstblock);
+	    b->_Pfirstblock = null;
+    }
+
+    internal static void box(hi* b) {
+	    hi.CNode* i;
+	    for (i = b->_Myhead; i != null; bva ((ATL.CString*)&i->_Myval), i = i->_Next)
+	    {
+	    }
+
+	    b->_Myhead = null;
+	    b->_Mytail = null;
+	    b->_Mysize = 0;
+	    b->_Pfree = null;
+	    bua (b->_Pfirstblock);
+	    b->_Pfirstblock = null;
+    }
+
+    internal static NewObjectTree* bpb(NewObjectTree* b) {
+        return b;
+    }
+
+    internal static void bpc(NewObjectTree* b) {}
+
+    internal static void bpf(hk* b) {
+	    hk.CNode* i;
+	    for (i = b->_Myhead; i != null; i = i->_Next)
+	    {
+	    }
+
+	    b->_Myhead = null;
+	    b->_Mytail = null;
+	    b->_Mysize = 0;
+	    b->_Pfree = null;
+	    bua (b->_Pfirstblock);
+	    b->_Pfirstblock = null;
+    }
+
+    internal static int bph(CListCtrl* b, __POSITION** pos) {
+        uint num = (uint)((int)(*(int*)pos) - 1);
+        HWND__* hwnd = b->_mhWnd;
+        *(int*)pos = (int)(SendMessageA(hwnd, 4108U, num, 2) + 1);
+        return (int)num;
+    }
+
+    internal static CRuntimeClass* bpi() {
+        return ccu();
+    }
+
+    internal static void bpn(SLLicenseManagement* b, CDataExchange* pDX) {
+	    ccy (&b->_mDialog, pDX);
+	    DDX_Control (pDX, 1177, &b->_mBtnAdd);
+	    DDX_Control (pDX, 1179, &b->_mBtnRemove);
+	    DDX_Control (pDX, 1682, &b->_mBtnOptions);
+	    DDX_Control (pDX, 1732, &b->_mBtnCopy);
+	    DDX_Control (pDX, 1733, &b->_mBtnSave);
+	    DDX_Control (pDX, 1001, &b->_mLstFilterPresets);
+	    DDX_Control (pDX, 1050, &b->_mFilterPresets);
+	    DDX_Control (pDX, 1083, &b->_mStatusText);
+	    DDX_Control (pDX, 2, &b->_mStatic);
+    }
+
+    internal static AFX_MSGMAP* bpo(SLLicenseManagement* b) {
+        return bpp();
+    }
+
+    internal static void bpr(SLLicenseManagement* b) {
+        cdb((CSLDialog*)b);
+    }
+
+    internal static void bps(SLLicenseManagement* b) {
+        cda((CSLDialog*)b);
+    }
+
+    internal static void bpw(SLLicenseManagement* b, tagNMHDR* pNMHDR, int* pResult) {
+        int hasSelection = 0;
+        int selectedRow = SendMessageA(b->_mLstFilterPresets._mhWnd, 4108U, uint.MaxValue, 2) + 1;
+        hasSelection = (selectedRow == 0) ? 0 : 1;
+
+        ccq(&b->_mFilterPresets, hasSelection);
+
+        *pResult = 0;
+    }
+
+    internal static WindowsVersion.WinVersion bqk(WindowsVersion* b) {
+        return (WindowsVersion.WinVersion)b->_mePlatform;
+    }
+
+    internal static void bqq() {
+        GC.Collect();
+    }
+
+    internal static void bqr(ATL.CComBSTR* b, char* src) {
+	    uint bstr = (uint)b->m_str;
+	    if (bstr == (uint)src) {
+		    return;
+	    }
+
+	    SysFreeString (bstr);
+	    b->m_str = src;
+    }
+}

@@ -1,0 +1,951 @@
+using StudioLineUI;
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+
+#pragma warning disable CA2101, SYSLIB1054, IDE0060, CA1901, CA1401, IDE1006, CA1067, IDE0300, CA2014, IDE0034, IDE1006, IDE1006
+
+unsafe partial class Module1
+{
+	internal static HmString* avr(HmString* b, ATL.am *stringSrc)
+	{
+		var emptyString = HmGetEmptyString();
+		*(int*)b = *(int*)emptyString;
+		avs(b, bux((ATL.at*)stringSrc));
+		return b;
+	}
+
+	internal static HmString* avs(HmString* b, ATL.am* stringSrc)
+	{
+		avs(b, bux((ATL.at*)stringSrc));
+		return b;
+	}
+
+	internal static void avz(SLWPFWatermarkDlgHost* b, bool bNew)
+	{
+		*(bool*)((byte*)b + 36) = bNew;
+	}
+
+	internal static void awd(SLWPFWatermarkDlgHost* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
+	{
+		var container = (CContainer*)awc(b);
+		if (container != null)
+		{
+			bus(container, szXMLConfigStream, strXMLDir, bDefaultEmpty);
+		}
+	}
+
+	internal static CRuntimeClass* awp()
+	{
+		return buj();
+	}
+
+	internal static void awu(SLWatermarkDlg* b, CDataExchange* pDX)
+	{
+	}
+
+	internal static AFX_MSGMAP* awv(SLWatermarkDlg* b)
+	{
+		return aww();
+	}
+
+	internal static void axa(SLWatermarkDlg* b, bool bCancel, bool bNotifyParent)
+	{
+		var parentWnd = bvd(GetParent(*(int*)((byte*)b - 136)));
+		if (bNotifyParent && parentWnd != null && *(int*)((byte*)parentWnd + 32) != 0)
+		{
+			if (awc((SLWPFWatermarkDlgHost*)b) != null)
+			{
+				SendMessageA(*(int*)((byte*)parentWnd + 32), 1032u, 0u, 0);
+			}
+
+			PostMessageA(*(int*)((byte*)parentWnd + 32), 1033u, 0u, 0);
+		}
+
+		if (bCancel)
+		{
+			buf((CDialog*)((byte*)b - 168));
+		}
+		else
+		{
+			bue((CDialog*)((byte*)b - 168));
+		}
+
+		*(sbyte*)((byte*)b + 44) = 1;
+	}
+
+	internal static void axc(SLWatermarkDlg* b, int cx, int cy)
+	{
+		if (axj((an*)((byte*)b + 180)) is not null)
+		{
+			aya((SLWPFDlgHost*)((byte*)b + 168), cx, cy);
+		}
+	}
+
+	[SecuritySafeCritical]
+	internal static WaterMark axe(aq* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (WaterMark)((GCHandle)intPtr).Target;
+	}
+
+	[SecuritySafeCritical]
+	internal static WaterMark axf(aq* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (WaterMark)((GCHandle)intPtr).Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal static aq* axg(aq* b, WaterMark t)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		GCHandle gCHandle = (GCHandle)intPtr;
+		gCHandle.Target = t;
+		return b;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal static void axh(aq* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		((GCHandle)intPtr).Free();
+		*(int*)b = 0;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal static aq* axi(aq* b)
+	{
+		IntPtr value = (IntPtr)GCHandle.Alloc(null);
+		*(int*)b = (int)value.ToPointer();
+		return b;
+	}
+
+	[SecuritySafeCritical]
+	internal static SLWPFDlgHostGrid axj(an* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal static an* axk(an* b, SLWPFDlgHostGrid t)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		GCHandle gCHandle = (GCHandle)intPtr;
+		gCHandle.Target = t;
+		return b;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal static void axl(an* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		((GCHandle)intPtr).Free();
+		*(int*)b = 0;
+	}
+
+	[SpecialName]
+	internal static an* axm(an* b, an* r)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)r);
+		GCHandle gCHandle = (GCHandle)intPtr;
+		IntPtr value = (IntPtr)GCHandle.Alloc(gCHandle.Target);
+		*(int*)b = (int)value.ToPointer();
+		return b;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal static void axn(ae* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		((GCHandle)intPtr).Free();
+		*(int*)b = 0;
+	}
+
+	[SpecialName]
+	internal static ae* axo(ae* b, ae* r)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)r);
+		GCHandle gCHandle = (GCHandle)intPtr;
+		IntPtr value = (IntPtr)GCHandle.Alloc(gCHandle.Target);
+		*(int*)b = (int)value.ToPointer();
+		return b;
+	}
+
+	internal static void axt(ap* b)
+	{
+		var node = *(ap.CNode**)((byte*)b + 4);
+		ap.CNode* next;
+		for (; node != null; node = next)
+		{
+			next = *(ap.CNode**)node;
+			btb((ATL.ao*)((byte*)node + 8));
+		}
+
+		*(int*)((byte*)b + 12) = 0;
+		*(int*)((byte*)b + 16) = 0;
+		*(int*)((byte*)b + 8) = 0;
+		*(int*)((byte*)b + 4) = 0;
+		bua(*(int*)((byte*)b + 20));
+		*(int*)((byte*)b + 20) = 0;
+	}
+
+	internal static int DeleteFile(sbyte* lpFileName)
+	{
+		return DeleteFileA(lpFileName);
+	}
+
+	internal static void axw(CObject* b)
+	{
+	}
+
+	internal static void axx(void* p)
+	{
+		delete(p);
+	}
+
+	internal static nint ChildHwndSourceHook(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
+	{
+		if (msg != 135)
+		{
+			return new IntPtr(0);
+		}
+
+		handled = true;
+		return new IntPtr(140);
+	}
+
+	internal static void aya(SLWPFDlgHost* b, int nWidth, int nHeight)
+	{
+		if (axj((an*)((byte*)b + 12)) is not null)
+		{
+			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 16)) + 32));
+			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 8)) + 32));
+			var hdc = GetDC(0);
+			int dpiX = GetDeviceCaps(hdc, 88);
+			var dpiY = GetDeviceCaps(hdc, 90);
+			ReleaseDC(0, hdc);
+			ayb((an*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
+			ayb((an*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
+			MoveWindow(*(int*)((byte*)b + 8), 0, 0, nWidth, nHeight, 0);
+		}
+	}
+
+	[SecuritySafeCritical]
+	internal static SLWPFDlgHostGrid ayb(an* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal static an* axm(an* b)
+	{
+		IntPtr value = (IntPtr)GCHandle.Alloc(null);
+		*(int*)b = (int)value.ToPointer();
+		return b;
+	}
+
+	[SecuritySafeCritical]
+	internal static SLAction ayc(ae* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (SLAction)((GCHandle)intPtr).Target;
+	}
+
+	[SecuritySafeCritical]
+	internal static SLAction ayd(ae* b)
+	{
+		IntPtr intPtr = new IntPtr(*(int*)b);
+		return (SLAction)((GCHandle)intPtr).Target;
+	}
+
+	internal static void* aye(uint _Count, uint _Sz, bool _Try_aligned_allocation)
+	{
+		if (_Count == 0)
+		{
+			return null;
+		}
+
+		if (uint.MaxValue / _Sz < _Count)
+		{
+			bvy();
+		}
+
+		void* result;
+		uint num = _Count * _Sz;
+		if (_Try_aligned_allocation && num >= 4096)
+		{
+			uint num2 = num + 35;
+			if (num2 <= num)
+			{
+				bvy();
+			}
+
+			uint num3 = @new(num2);
+			if (num3 == 0)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+
+			result = (void*)(((int)num3 + 35) & -32);
+			*(int*)((byte*)result - 4) = (int)num3;
+		}
+		else
+		{
+			result = @new(num);
+			if (result == null)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+		}
+
+		return result;
+	}
+
+	internal static void ayf(void* _Ptr, uint _Count, uint _Sz)
+	{
+		if (_Count > uint.MaxValue / _Sz)
+		{
+			_invalid_parameter_noinfo_noreturn();
+		}
+
+		if (_Count * _Sz >= 4096)
+		{
+			if (((int)_Ptr & 0x1F) != 0)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+
+			var num = (uint)(*(int*)((byte*)_Ptr - 4));
+			if (num >= (nuint)(nint)_Ptr)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+
+			uint num2 = (uint)((int)_Ptr - (int)num);
+			if (num2 < 4)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+
+			if (num2 > 35)
+			{
+				_invalid_parameter_noinfo_noreturn();
+			}
+
+			_Ptr = (void*)num;
+		}
+
+		delete(_Ptr);
+	}
+
+	internal static void ayg(_bstr_t* b)
+	{
+		var num = (uint)(*(int*)b);
+		if (num != 0)
+		{
+			ayh(num);
+			*(int*)b = 0;
+		}
+	}
+
+	internal static void ayi(_bstr_t.Data_t* b)
+	{
+		var num = (uint)(*(int*)b);
+		if (num != 0)
+		{
+			SysFreeString(num);
+			*(int*)b = 0;
+		}
+
+		num = (uint)(*(int*)((byte*)b + 4));
+		if (num != 0)
+		{
+			bve(num);
+			*(int*)((byte*)b + 4) = 0;
+		}
+	}
+
+	internal static void ayj(CameraICCProfileDB* b)
+	{
+		bvr((GlobalsDB*)b);
+	}
+
+	internal static void delete(void* _0, void* _1)
+	{
+	}
+
+	internal static void ayl(int hr)
+	{
+		if (hr == -2147024882)
+		{
+			AfxThrowMemoryException();
+		}
+
+		AfxThrowOleException(hr);
+	}
+
+	internal static void ayo(ATL.CComBSTR* b)
+	{
+		SysFreeString(*(int*)b);
+	}
+
+	internal static void azx()
+	{
+		_atexit_m(&azy);
+	}
+
+	internal static void bab(CExrResDlgDummy* b, sbyte* pszSection, sbyte* pszEntry, bool bForceHideWindow)
+	{
+	}
+
+	internal static bool bah(SLActionPerformCommandM* b, StudioLineUI.SLCommandArgs args)
+	{
+		var flag = false;
+		if (args.m_EventObject.GetType() == typeof(int))
+		{
+			switch ((int)(StudioLineUI.SLUserFlags)(object)args.m_EventObject - 1)
+			{
+				case 0:
+					flag = bws(1, 0);
+					break;
+				case 1:
+					flag = bws(2, 0);
+					break;
+				case 2:
+					flag = bws(4, 0);
+					break;
+				case 3:
+					flag = bws(8, 0);
+					break;
+				case 4:
+					flag = bws(16, 0);
+					break;
+				case 5:
+					flag = bws(32, 0);
+					break;
+				case 6:
+					flag = bws(64, 0);
+					break;
+				case 7:
+					flag = bws(128, 0);
+					break;
+				case 8:
+					flag = bws(256, 0);
+					break;
+				case 9:
+					flag = bws(1, 0);
+					break;
+				case 10:
+					flag = bws(2, 0);
+					break;
+				case 11:
+					flag = bws(67108864, 0);
+					break;
+			}
+		}
+
+		args.m_EventObject = (flag ? 1 : 0);
+		return flag;
+	}
+
+	internal static bool bai(SLActionPerformCommandM* b, StudioLineUI.SLCommandArgs args)
+	{
+		var flag = false;
+		if (args.m_EventObject.GetType() == typeof(int))
+		{
+			switch ((SLFeatureFlags)(object)args.m_EventObject)
+			{
+				case 0:
+					flag = bwr((SLFeatures.eAllowedFeature)1);
+					break;
+				case (SLFeatureFlags)1:
+					flag = bwr((SLFeatures.eAllowedFeature)2);
+					break;
+				case (SLFeatureFlags)2:
+					flag = bwr((SLFeatures.eAllowedFeature)3);
+					break;
+				case (SLFeatureFlags)3:
+					flag = bwr((SLFeatures.eAllowedFeature)4);
+					break;
+				case (SLFeatureFlags)4:
+					flag = bwr((SLFeatures.eAllowedFeature)5);
+					break;
+				case (SLFeatureFlags)5:
+					flag = bwr((SLFeatures.eAllowedFeature)6);
+					break;
+				case (SLFeatureFlags)6:
+					flag = bwr((SLFeatures.eAllowedFeature)7);
+					break;
+				case (SLFeatureFlags)7:
+					flag = bwr((SLFeatures.eAllowedFeature)8);
+					break;
+				case (SLFeatureFlags)8:
+					flag = bwr((SLFeatures.eAllowedFeature)9);
+					break;
+				case (SLFeatureFlags)9:
+					flag = bwr((SLFeatures.eAllowedFeature)10);
+					break;
+				case (SLFeatureFlags)10:
+					flag = bwr((SLFeatures.eAllowedFeature)11);
+					break;
+				case (SLFeatureFlags)11:
+					flag = bwr((SLFeatures.eAllowedFeature)12);
+					break;
+				case (SLFeatureFlags)12:
+					flag = bwr((SLFeatures.eAllowedFeature)13);
+					break;
+				case (SLFeatureFlags)13:
+					flag = bwr((SLFeatures.eAllowedFeature)14);
+					break;
+				case (SLFeatureFlags)14:
+					flag = bwr((SLFeatures.eAllowedFeature)15);
+					break;
+				case (SLFeatureFlags)15:
+					flag = bwr((SLFeatures.eAllowedFeature)16);
+					break;
+				case (SLFeatureFlags)16:
+					flag = bwr((SLFeatures.eAllowedFeature)17);
+					break;
+				case (SLFeatureFlags)17:
+					flag = bwr((SLFeatures.eAllowedFeature)18);
+					break;
+				case (SLFeatureFlags)18:
+					flag = bwr((SLFeatures.eAllowedFeature)19);
+					break;
+				case (SLFeatureFlags)19:
+					flag = bwr((SLFeatures.eAllowedFeature)20);
+					break;
+				case (SLFeatureFlags)20:
+					flag = bwr((SLFeatures.eAllowedFeature)21);
+					break;
+				case (SLFeatureFlags)21:
+					flag = bwr((SLFeatures.eAllowedFeature)22);
+					break;
+				case (SLFeatureFlags)22:
+					flag = bwr((SLFeatures.eAllowedFeature)23);
+					break;
+				case (SLFeatureFlags)23:
+					flag = bwr((SLFeatures.eAllowedFeature)24);
+					break;
+				case (SLFeatureFlags)24:
+					flag = bwr((SLFeatures.eAllowedFeature)27);
+					break;
+			}
+
+			args.m_EventObject = (flag ? 1 : 0);
+			return flag;
+		}
+
+		return false;
+	}
+
+	internal static CManaged* bao(CManaged* b)
+	{
+		return b;
+	}
+
+	internal static void WPFButtonClicked(object sender, MyPageEventArgs args)
+	{
+		var action = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Action);
+		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.ActionParam);
+		PerformAction(action, ptr, 0);
+		var intPtr = new IntPtr(action);
+		Marshal.FreeHGlobal(intPtr);
+		var intPtr2 = new IntPtr(ptr);
+		Marshal.FreeHGlobal(intPtr2);
+	}
+
+	internal static void baq(ATL.am* strValue)
+	{
+		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(WPFPageHost.hostedPage.mc.SearchString);
+		buz(strValue, ptr);
+		var intPtr = new IntPtr(ptr);
+		Marshal.FreeHGlobal(intPtr);
+	}
+
+	internal static void bar()
+	{
+		WPFPageHost.hostedPage.mc.ClearSearchString();
+	}
+
+	internal static void bat(CManaged* b, int nWidth, int nHeight)
+	{
+		var dC = GetDC(0);
+		var deviceCaps = GetDeviceCaps(dC, 88);
+		var deviceCaps2 = GetDeviceCaps(dC, 90);
+		ReleaseDC(0, dC);
+		var num = nWidth;
+		WPFPageHost.hostedPage.Width = num;
+		var num2 = nHeight;
+		WPFPageHost.hostedPage.Height = num2;
+		((FrameworkElement)WPFPageHost.hostedPage.mc).Width = (int)((double)num / deviceCaps * 96.0);
+		((FrameworkElement)WPFPageHost.hostedPage.mc).Height = (int)((double)num2 / deviceCaps2 * 96.0);
+		MoveWindow(*(int*)b, 0, 0, nWidth, nHeight, 0);
+		WPFPageHost.hostedPage.mc.RefreshGUI();
+		UpdateWindow(*(int*)b);
+	}
+
+	internal static void bau(HWND__* hWnd)
+	{
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.AlbumTree = intPtr;
+	}
+
+	internal static void bav(HWND__* hWnd)
+	{
+		GetParent(hWnd);
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.ThumbsView = intPtr;
+	}
+
+	internal static void baw(HWND__* hWnd)
+	{
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.MetaView = intPtr;
+	}
+
+	internal static void bax(HWND__* hWnd)
+	{
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.GeoViewDialogWnd = intPtr;
+	}
+
+	internal static void bay(HWND__* hWnd)
+	{
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.TagsView = intPtr;
+	}
+
+	internal static void baz(HWND__* hWnd, HWND__* hWndRight)
+	{
+		var intPtr = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.FilterWindow = intPtr;
+		var intPtr2 = new IntPtr(hWndRight);
+		WPFPageHost.hostedPage.mc.FilterWindowRight = intPtr2;
+	}
+
+	internal static void bba(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.TimeLineTree == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.TimeLineTree = intPtr;
+		}
+	}
+
+	internal static void bbb(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.FilterView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.FilterView = intPtr;
+		}
+	}
+
+	internal static void bbc(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.WebView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.WebView = intPtr;
+		}
+	}
+
+	internal static void bbd(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.WebLayoutView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.WebLayoutView = intPtr;
+		}
+	}
+
+	internal static void bbe(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.CollagenView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.CollagenView = intPtr;
+		}
+	}
+
+	internal static void bbf(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.FilteredIAView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.FilteredIAView = intPtr;
+		}
+	}
+
+	internal static void bbg(HWND__* hWnd)
+	{
+		if (WPFPageHost.hostedPage.mc.ObjectTreeView == new IntPtr(0))
+		{
+			var intPtr = new IntPtr(hWnd);
+			WPFPageHost.hostedPage.mc.ObjectTreeView = intPtr;
+		}
+	}
+
+	internal static void bbh(int nStars)
+	{
+		WPFPageHost.hostedPage.mc.ImageRating = nStars;
+	}
+
+	internal static void bbi(int nValue)
+	{
+		WPFPageHost.hostedPage.mc.CurrentThumbSize = nValue;
+	}
+
+	internal static void bbj()
+	{
+		WPFPageHost.hostedPage.mc.CheckNewSelection();
+	}
+
+	internal static void bbk()
+	{
+		WPFPageHost.hostedPage.mc.OnClearDisplay();
+	}
+
+	internal static void bbl()
+	{
+		WPFPageHost.hostedPage.mc.OnRefreshDisplay();
+    }
+
+	internal static void bbm()
+	{
+		WPFPageHost.hostedPage.mc.OnSelectionChanged();
+    }
+
+	internal static void bbn()
+	{
+		WPFPageHost.hostedPage.mc.StartIndexing();
+	}
+
+	internal static void bbo(sbyte* szDBFilePath, sbyte* szSQLDBName)
+	{
+		bbu(szDBFilePath);
+		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
+		WPFPageHost.hostedPage.mc.ConnectionString = text;
+	}
+
+	internal static void bbp(sbyte* szDBFilePath, sbyte* szSQLDBName, sbyte* szParsedImgVarsTableName)
+	{
+		bbv(szDBFilePath);
+		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
+		WPFPageHost.hostedPage.mc.ImgVarsConnectionString = text;
+		var text2 = new string(szParsedImgVarsTableName);
+		WPFPageHost.hostedPage.mc.ImgVarsParsedTableName = text2;
+	}
+
+	internal static void bbq(sbyte* Directory)
+	{
+		var text = new string(Directory);
+		WPFPageHost.hostedPage.mc.DataPath = text;
+	}
+
+	internal static void bbr(sbyte* Product, sbyte* Version)
+	{
+		var text = new string(Product);
+		var text2 = new string(Version);
+		WPFPageHost.hostedPage.mc.SetProduct(text, text2);
+	}
+
+	internal static void bbs(sbyte* Keys, int nDemoYear, int nDemoMonth, int nDemoDay)
+	{
+		var text = new string(Keys);
+		WPFPageHost.hostedPage.mc.SetKeys(text, nDemoYear, nDemoMonth, nDemoDay);
+	}
+
+	internal static void bbt()
+	{
+		if (WPFPageHost.s_bHostedPageInitialized)
+		{
+			WPFPageHost.hostedPage.mc.StudioLineClosing();
+		}
+	}
+
+	internal static void bbu(sbyte* DataBase)
+	{
+		var text = new string(DataBase);
+		WPFPageHost.hostedPage.mc.ImgDBPath = text;
+	}
+
+	internal static void bbv(sbyte* DataBase)
+	{
+		var text = new string(DataBase);
+		WPFPageHost.hostedPage.mc.ImgVarsDBPath = text;
+	}
+
+	internal static void bbw(sbyte* szFonts)
+	{
+		var text = new string(szFonts);
+		WPFPageHost.hostedPage.mc.InstalledFontNames = text;
+	}
+
+	internal static void bbx(sbyte* DirsXML)
+	{
+		var text = new string(DirsXML);
+		WPFPageHost.hostedPage.mc.MostRecentDirs = text;
+	}
+
+	internal static void bby(sbyte* PagesXML)
+	{
+		var text = new string(PagesXML);
+		WPFPageHost.hostedPage.mc.MostRecentPages = text;
+	}
+
+	internal static void bbz()
+	{
+		WPFPageHost.hostedPage.mc.RebuildIndex();
+	}
+	internal static void bcc(sbyte* strPage, bool bHasLocalLayout, bool bShowLayoutTemplate)
+	{
+		var text = new string(strPage);
+		WPFPageHost.hostedPage.mc.UI_SetCurrentPageInfo(text, bHasLocalLayout, bShowLayoutTemplate);
+	}
+
+	internal static void bcd(int nAlignH, int nAlignV)
+	{
+		WPFPageHost.hostedPage.mc.SetPageAlignment(nAlignH, nAlignV);
+	}
+
+	internal static void bce(bool bIsRollover)
+	{
+		WPFPageHost.hostedPage.mc.PageRolloverMode = bIsRollover;
+	}
+
+	internal static void bcf(int nCommand)
+	{
+		WPFPageHost.hostedPage.mc.bMouseInMenu = false;
+	}
+
+	internal static void bcg(int nCommand)
+	{
+		WPFPageHost.hostedPage.mc.MenuClosed = true;
+	}
+
+	internal static void bch()
+	{
+		WPFPageHost.hostedPage.mc.FilterViewVisible = false;
+	}
+
+	internal static void bci()
+	{
+		WPFPageHost.hostedPage.mc.OpenGeoExplorer();
+	}
+
+	internal static void bcj(int nMode, int nScreenLayout)
+	{
+		WPFPageHost.hostedPage.mc.UpdateDetailViewMode(nMode, nScreenLayout);
+	}
+
+	internal static void bck(sbyte* szBaseDir, bool bOperatorAND)
+	{
+		WPFPageHost.hostedPage.mc.UpdateKeywordPane(new string(szBaseDir), bOperatorAND);
+	}
+
+	internal static void bcl(sbyte* szTitle)
+	{
+		WPFPageHost.hostedPage.mc.UpdateKeywordListTitle(new string(szTitle));
+	}
+
+	internal static void bcm(sbyte* szSearchText)
+	{
+		WPFPageHost.hostedPage.mc.UpdateKeywordFilter(new string(szSearchText));
+	}
+
+	internal static void bcp(uint Effect)
+	{
+		if (Effect > 2u)
+		{
+			if (Effect == 4u)
+			{
+				WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.Link;
+				return;
+			}
+
+			if (Effect == 2147483648u)
+			{
+				WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.Scroll;
+				return;
+			}
+		}
+		else
+		{
+			switch (Effect)
+			{
+				case 2u:
+					WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.Move;
+					return;
+				case 0u:
+					WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.None;
+					return;
+				case 1u:
+					WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.Copy;
+					return;
+			}
+		}
+
+		WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.All;
+    }
+
+	internal static void bcq(sbyte* Element, sbyte* Tip)
+	{
+		WPFPageHost.hostedPage.mc.SetElementToolTip(new string(Element), new string(Tip));
+	}
+
+	internal static void bcr(sbyte* Element, bool bEnable)
+	{
+		WPFPageHost.hostedPage.mc.EnableElement(new string(Element), bEnable);
+    }
+
+	internal static void bct(int Mode)
+	{
+		var b = (byte)((Mode != 0) ? 1 : 0);
+		WPFPageHost.hostedPage.mc.ImageArciveFlatMode = (b != 0);
+	}
+
+	internal static void bcu()
+	{
+		WPFPageHost.hostedPage.mc.OpenWelcomeDemoDialog();
+	}
+
+	internal static void bcw()
+	{
+		WPFPageHost.hostedPage.mc.CloseWelcomeDialog();
+	}
+
+	internal static void bcx()
+	{
+		WPFPageHost.hostedPage.mc.OpenAboutDialog();
+	}
+
+	internal static void bcy(sbyte* strFolderName)
+	{
+		WPFPageHost.hostedPage.mc.DescriptorsDlgName(new string(strFolderName));
+	}
+
+	internal static void bcz(sbyte* szURL, bool bOpenLocal, bool bOpenWWW)
+	{
+		var text = new string(szURL);
+		WPFPageHost.hostedPage.mc.ProfileWebAddress = text;
+		WPFPageHost.hostedPage.mc.ProfileBrowseLocal = bOpenLocal;
+		WPFPageHost.hostedPage.mc.ProfileBrowseWWW = bOpenWWW;
+	}
+}
