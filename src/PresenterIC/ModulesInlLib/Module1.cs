@@ -295,7 +295,7 @@ unsafe partial class Module1
 				bvy();
 			}
 
-			uint num3 = @new(num2);
+			uint num3 = (uint)@new(num2);
 			if (num3 == 0)
 			{
 				_invalid_parameter_noinfo_noreturn();

@@ -1,0 +1,185 @@
+// Stand-in: the MFC, ATL, COM and STL helpers of the native side: CWnd handle map, dialog ends and
+// data exchange, runtime classes and message maps, exceptions, CString/HmString/_bstr_t strings
+// on the stand-in heap, container nodes and plex blocks.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
+
+unsafe partial class Module1
+{
+	static readonly Dictionary<int, IntPtr> s_wndMap = new();
+	static CRuntimeClass* s_pDialogClass, s_pSLDialogClass;
+	static AFX_MSGMAP* s_pDialogMap, s_pSLDialogMap;
+	static HmString* s_pEmptyString;
+
+	internal static CWnd* bvd(int hWnd)
+	{
+		if (hWnd == 0)
+		{
+			return null;
+		}
+
+		if (!s_wndMap.TryGetValue(hWnd, out var wnd))
+		{
+			s_wndMap[hWnd] = wnd = (IntPtr)@new(sizeof(CWnd));
+			((CWnd*)wnd)->_mhWnd = (HWND__*)hWnd;
+		}
+
+		return (CWnd*)wnd;
+	}
+
+	static void EndDialog(CDialog* b, int nResult)
+	{
+		b->_mnModalResult = nResult;
+		if (Window((int)b->_mhWnd) is StubWindow wnd)
+		{
+			wnd.Visible = false;
+		}
+	}
+
+	internal static void bue(CDialog* b) => EndDialog(b, 1);
+
+	internal static void buf(CDialog* b) => EndDialog(b, 2);
+
+	internal static void cda(CSLDialog* b) => bue((CDialog*)b);
+
+	internal static void cdb(CSLDialog* b) => buf((CDialog*)b);
+
+	internal static void ccy(CSLDialog* b, CDataExchange* pDX)
+	{
+		// The dialog's base exchange: the dialog itself has no controls of its own to exchange.
+	}
+
+	internal static void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
+	{
+		if (rControl->_mhWnd == null)
+		{
+			rControl->_mhWnd = (HWND__*)GetDlgItem((int)pDX->m_pDlgWnd->_mhWnd, nIDC);
+		}
+	}
+
+	internal static void DDX_Control(CDataExchange* pDX, int nIDC, CListCtrl* rControl) => DDX_Control(pDX, nIDC, (CWnd*)rControl);
+
+	internal static void ccq(CWnd* b, int bEnable) => EnableWindow((int)b->_mhWnd, bEnable);
+
+	static CRuntimeClass* RuntimeClass(ref CRuntimeClass* pClass, string name, int size)
+	{
+		if (pClass == null)
+		{
+			pClass = (CRuntimeClass*)@new(sizeof(CRuntimeClass));
+			pClass->m_lpszClassName = NewString(name);
+			pClass->m_nObjectSize = size;
+		}
+
+		return pClass;
+	}
+
+	static AFX_MSGMAP* MessageMap(ref AFX_MSGMAP* pMap)
+	{
+		if (pMap == null)
+		{
+			pMap = (AFX_MSGMAP*)@new(sizeof(AFX_MSGMAP));
+			pMap->lpEntries = @new(24);
+		}
+
+		return pMap;
+	}
+
+	internal static CRuntimeClass* buj() => RuntimeClass(ref s_pDialogClass, "CDialog", sizeof(CDialog));
+
+	internal static CRuntimeClass* ccu() => RuntimeClass(ref s_pSLDialogClass, "CSLDialog", sizeof(CSLDialog));
+
+	internal static AFX_MSGMAP* aww() => MessageMap(ref s_pDialogMap);
+
+	internal static AFX_MSGMAP* bpp() => MessageMap(ref s_pSLDialogMap);
+
+	internal static void AfxThrowMemoryException() => throw new OutOfMemoryException();
+
+	internal static void AfxThrowOleException(int sc) => throw new COMException(null, sc);
+
+	internal static void _com_issue_error(int hr) => throw new COMException(null, hr);
+
+	internal static sbyte* NewString(string s)
+	{
+		var bytes = Encoding.Default.GetBytes(s);
+		var psz = (sbyte*)@new(bytes.Length + 1);
+		Marshal.Copy(bytes, 0, (IntPtr)psz, bytes.Length);
+		return psz;
+	}
+
+	static void AssignString(int* pszData, sbyte* psz)
+	{
+		var copy = (int)NewString(new string(psz));
+		FreeString(pszData);
+		*pszData = copy;
+	}
+
+	static void FreeString(int* pszData)
+	{
+		if (*pszData != 0 && (s_pEmptyString == null || *pszData != s_pEmptyString->m_pszData))
+		{
+			delete((void*)*pszData);
+		}
+
+		*pszData = 0;
+	}
+
+	internal static HmString* HmGetEmptyString()
+	{
+		if (s_pEmptyString == null)
+		{
+			s_pEmptyString = (HmString*)@new(sizeof(HmString));
+			s_pEmptyString->m_pszData = (int)NewString("");
+		}
+
+		return s_pEmptyString;
+	}
+
+	internal static void avs(HmString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
+
+	internal static sbyte* bux(ATL.at* b) => (sbyte*)(b->m_pszData != 0 ? b->m_pszData : HmGetEmptyString()->m_pszData);
+
+	internal static void buz(ATL.am* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
+
+	internal static void bva(ATL.CString* b) => FreeString(&b->m_pszData);
+
+	internal static void btb(ATL.ao* b) => FreeString(&b->m_pszData);
+
+	internal static char* byg(sbyte* psz) => psz != null ? SysAllocString(new string(psz)) : null;
+
+	internal static void ayh(uint pData)
+	{
+		var data = (_bstr_t.Data_t*)pData;
+		if (--data->m_wReserved == 0)
+		{
+			ayi(data);
+			delete(data);
+		}
+	}
+
+	internal static void bve(uint psz) => delete((void*)psz);
+
+	internal static std.gc* bjm(std.gd* b)
+	{
+		var node = (std.gc*)aye(1, (uint)sizeof(std.gc), false);
+		node->_Left = node->_Parent = node->_Right = node;
+		node->_Color = (char)1;
+		node->_Isnil = (char)1;
+		return node;
+	}
+
+	internal static void bua(int pBlocks) => bua((void*)pBlocks);
+
+	internal static void bua(void* pBlocks)
+	{
+		while (pBlocks != null)
+		{
+			var next = (void*)*(int*)pBlocks;
+			delete(pBlocks);
+			pBlocks = next;
+		}
+	}
+
+	internal static void bvy() => throw new OutOfMemoryException("bad array new length");
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Runtime.InteropServices;
+using Xunit;
+using static Native;
+
+public unsafe class MemoryTests
+{
+    [Fact]
+    public void StringsAreCopiedAssignedAndFreed()
+    {
+        var source = New<ATL.am>();
+        Module1.buz(source, A("photo.jpg"));
+        var copy = Module1.avr(New<HmString>(), source);
+        Assert.Equal("photo.jpg", S(copy->m_pszData));
+        Module1.buz(source, A("album"));
+        Module1.avs(copy, source);
+        Assert.Equal("album", S(copy->m_pszData));
+
+        var bstr = New<_bstr_t>();
+        var caption = A("caption");
+        int blocks = Module1.s_nHeapBlocks;
+        Module1.blg(bstr, caption);
+        Assert.Equal("caption", new string(bstr->m_Data->m_wsz));
+        Assert.Equal((0, 1), (bstr->m_Data->m_RefCount, bstr->m_Data->m_wReserved));
+        Module1.ayg(bstr);
+        Assert.Equal(0, *(int*)bstr);
+        Assert.Equal(blocks, Module1.s_nHeapBlocks);
+
+        var data = Module1.blg(bstr, caption)->m_Data;
+        data->m_RefCount = (int)A("caption");
+        Module1.ayi(data);
+        Assert.True(*(int*)data == 0 && data->m_RefCount == 0);
+        Assert.Equal(blocks + 1, Module1.s_nHeapBlocks);
+
+        var com = New<ATL.CComBSTR>();
+        char* first = Module1.SysAllocString("first"), second = Module1.SysAllocString("second");
+        blocks = Module1.s_nHeapBlocks;
+        com->m_str = first;
+        Module1.bqr(com, first);
+        Assert.Equal("first", new string(com->m_str));
+        Module1.bqr(com, second);
+        Assert.Equal("second", new string(com->m_str));
+        Assert.Equal(blocks - 1, Module1.s_nHeapBlocks);
+        Module1.ayo(com);
+        Assert.Equal(blocks - 2, Module1.s_nHeapBlocks);
+    }
+
+    static byte* Plex(int nodes, int nodeSize)
+    {
+        return (byte*)Module1.@new(8 + nodes * nodeSize);
+    }
+
+    [Fact]
+    public void MfcListsFreeTheirElementsAndBlocks()
+    {
+        var list = New<ap>();
+        var block = Plex(2, sizeof(ap.CNode));
+        ap.CNode* node1 = (ap.CNode*)(block + 8), node2 = node1 + 1;
+        node1->_Next = node2;
+        node2->_Prev = node1;
+        Module1.buz((ATL.am*)&node1->_Myval, A("a"));
+        Module1.buz((ATL.am*)&node2->_Myval, A("b"));
+        list->_Myhead = node1;
+        list->_Mytail = node2;
+        list->_Mysize = 2;
+        list->_Pfirstblock = (int)block;
+        int blocks = Module1.s_nHeapBlocks;
+        Module1.axt(list);
+        Assert.Equal(blocks - 3, Module1.s_nHeapBlocks);
+        Assert.True(list->_Myhead == null && list->_Mysize == 0 && list->_Pfirstblock == 0);
+
+        var pairs = New<fy>();
+        block = Plex(1, sizeof(fy.CNode));
+        var pair = (fy.CNode*)(block + 8);
+        Module1.buz((ATL.am*)&pair->_Myval.second, A("value"));
+        pairs->_Myhead = pairs->_Mytail = pair;
+        pairs->_Pfirstblock = block;
+        var strings = New<hi>();
+        block = Plex(1, sizeof(hi.CNode));
+        var text = (hi.CNode*)(block + 8);
+        Module1.buz((ATL.am*)&text->_Myval, A("text"));
+        strings->_Myhead = strings->_Mytail = text;
+        strings->_Pfirstblock = block;
+        var ints = New<hd>();
+        ints->_Pfirstblock = Plex(1, sizeof(hd.CNode));
+        ints->_Myhead = (hd.CNode*)((byte*)ints->_Pfirstblock + 8);
+        var ids = New<hk>();
+        ids->_Pfirstblock = Plex(1, sizeof(hk.CNode));
+        ids->_Myhead = (hk.CNode*)((byte*)ids->_Pfirstblock + 8);
+
+        blocks = Module1.s_nHeapBlocks;
+        Module1.bjv(pairs);
+        Module1.box(strings);
+        Module1.bov(ints);
+        Module1.bpf(ids);
+        Assert.Equal(blocks - 6, Module1.s_nHeapBlocks);
+        Assert.True(pairs->_Myhead == null && strings->_Pfirstblock == null && ints->_Mytail == null && ids->_Mysize == 0);
+    }
+
+    [Fact]
+    public void TreesAndListsFreeTheirNodesAndHeads()
+    {
+        var tree = Module1.bji(New<std.gd>(), null);
+        var head = tree->_Myhead;
+        Assert.True(head->_Isnil == 1 && head->_Left == head && head->_Right == head);
+        std.gc* root = New<std.gc>(), left = New<std.gc>();
+        root->_Left = left;
+        root->_Right = left->_Left = left->_Right = head;
+        Module1.buz((ATL.am*)&root->_Myval, A("root"));
+        Module1.buz((ATL.am*)&left->_Myval, A("left"));
+
+        var list = New<std.hf>();
+        int blocks = Module1.s_nHeapBlocks;
+        Module1.bjp((std.ga*)tree, root);
+        Assert.Equal(blocks - 4, Module1.s_nHeapBlocks);
+        Module1.bjg(tree);
+        list->_Myhead = Module1.aye(1, 12, false);
+        Module1.boi(list);
+        Assert.Equal(blocks - 5, Module1.s_nHeapBlocks);
+    }
+
+    [Fact]
+    public void LargeBlocksAreAlignedAndOversizedCountsRefused()
+    {
+        int blocks = Module1.s_nHeapBlocks;
+        var large = (byte*)Module1.aye(1024, 8, true);
+        Assert.Equal(0, (int)large & 31);
+        var small = Module1.aye(3, 4, true);
+        Assert.True(Module1.aye(0, 4, true) == null);
+        Assert.Equal(blocks + 2, Module1.s_nHeapBlocks);
+
+        Assert.Throws<ArgumentException>(() => Module1.ayf(large + 8, 1024, 8));
+        Module1.ayf(large, 1024, 8);
+        Module1.ayf(small, 3, 4);
+        Assert.Equal(blocks, Module1.s_nHeapBlocks);
+
+        Assert.Throws<OutOfMemoryException>(() => { Module1.aye(0x40000000, 8, false); });
+        Assert.Throws<OutOfMemoryException>(() => { Module1.aye(0x7FFFFFF8, 1, true); });
+    }
+
+    [Fact]
+    public void FailedResultsBecomeMemoryOrOleExceptions()
+    {
+        Assert.Throws<OutOfMemoryException>(() => Module1.ayl(unchecked((int)0x8007000E)));
+        Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.ayl(unchecked((int)0x80004005))).ErrorCode);
+    }
+}
