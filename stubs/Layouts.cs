@@ -11,7 +11,7 @@ unsafe struct __POSITION { }
 unsafe struct CObject { }
 unsafe struct CRuntimeClass { public sbyte* m_lpszClassName; public int m_nObjectSize; }
 unsafe struct AFX_MSGMAP { public void* pfnGetBaseMap; public void* lpEntries; }
-unsafe struct _SECURITY_ATTRIBUTES { public int nLength; public void* lpSecurityDescriptor; public int bInheritHandle; }
+unsafe struct _SECURITY_ATTRIBUTES { }
 unsafe struct CDataExchange { public int m_bSaveAndValidate; public CWnd* m_pDlgWnd; }
 
 [StructLayout(LayoutKind.Explicit, Size = 64)]
@@ -91,7 +91,6 @@ unsafe struct ap
 
 unsafe struct fy
 {
-	public void* _vfptr;
 	public CNode* _Myhead, _Mytail;
 	public int _Mysize;
 	public CNode* _Pfree;
@@ -103,7 +102,6 @@ unsafe struct fy
 
 unsafe struct hd
 {
-	public void* _vfptr;
 	public CNode* _Myhead, _Mytail;
 	public int _Mysize;
 	public CNode* _Pfree;
@@ -114,7 +112,6 @@ unsafe struct hd
 
 unsafe struct hi
 {
-	public void* _vfptr;
 	public CNode* _Myhead, _Mytail;
 	public int _Mysize;
 	public CNode* _Pfree;
@@ -125,7 +122,6 @@ unsafe struct hi
 
 unsafe struct hk
 {
-	public void* _vfptr;
 	public CNode* _Myhead, _Mytail;
 	public int _Mysize;
 	public CNode* _Pfree;
@@ -161,7 +157,7 @@ namespace Gdiplus
 	unsafe struct GpGraphics { }
 	unsafe struct GpImage { }
 	unsafe struct Graphics { public GpGraphics* nativeGraphics; public Status lastResult; }
-	unsafe struct Image { public void* _vfptr; public GpImage* nativeImage; public Status lastResult; }
+	unsafe struct Image { public GpImage* nativeImage; public Status lastResult; }
 	enum Status { }
 	enum TextRenderingHint { }
 	enum InterpolationMode { }

@@ -32,7 +32,7 @@ unsafe partial class Module1
 	static void EndDialog(CDialog* b, int nResult)
 	{
 		b->_mnModalResult = nResult;
-		if (Window((int)b->_mhWnd) is StubWindow wnd)
+		if (WindowOf((int)b->_mhWnd) is StubWindow wnd)
 		{
 			wnd.Visible = false;
 		}

@@ -25,19 +25,19 @@ unsafe partial class Module1
 		return s_windows.Count;
 	}
 
-	static StubWindow Window(int hWnd) => hWnd > 0 && hWnd <= s_windows.Count ? s_windows[hWnd - 1] : null;
+	static StubWindow WindowOf(int hWnd) => hWnd > 0 && hWnd <= s_windows.Count ? s_windows[hWnd - 1] : null;
 
-	internal static int GetParent(int hWnd) => Window(hWnd)?.Parent ?? 0;
+	internal static int GetParent(int hWnd) => WindowOf(hWnd)?.Parent ?? 0;
 
 	internal static HWND__* GetParent(HWND__* hWnd) => (HWND__*)GetParent((int)hWnd);
 
 	internal static int GetDlgItem(int hDlg, int nID) => s_windows.FindIndex(w => w.Parent == hDlg && w.Id == nID) + 1;
 
-	internal static int IsWindowVisible(int hWnd) => Window(hWnd)?.Visible == true ? 1 : 0;
+	internal static int IsWindowVisible(int hWnd) => WindowOf(hWnd)?.Visible == true ? 1 : 0;
 
 	internal static int EnableWindow(int hWnd, int bEnable)
 	{
-		var wnd = Window(hWnd);
+		var wnd = WindowOf(hWnd);
 		if (wnd == null)
 		{
 			return 0;
@@ -49,7 +49,7 @@ unsafe partial class Module1
 
 	internal static int MoveWindow(int hWnd, int X, int Y, int nWidth, int nHeight, int bRepaint)
 	{
-		var wnd = Window(hWnd);
+		var wnd = WindowOf(hWnd);
 		if (wnd == null)
 		{
 			return 0;
@@ -62,14 +62,14 @@ unsafe partial class Module1
 	internal static int UpdateWindow(int hWnd)
 	{
 		SendMessageA(hWnd, 15u, 0u, 0);
-		return Window(hWnd) != null ? 1 : 0;
+		return WindowOf(hWnd) != null ? 1 : 0;
 	}
 
 	internal static int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam) => SendMessageA((int)hWnd, Msg, wParam, lParam);
 
 	internal static int SendMessageA(int hWnd, uint Msg, uint wParam, int lParam)
 	{
-		var wnd = Window(hWnd);
+		var wnd = WindowOf(hWnd);
 		if (wnd == null)
 		{
 			return 0;
@@ -95,7 +95,7 @@ unsafe partial class Module1
 
 	internal static int PostMessageA(int hWnd, uint Msg, uint wParam, int lParam)
 	{
-		var wnd = Window(hWnd);
+		var wnd = WindowOf(hWnd);
 		wnd?.Posted.Add((Msg, wParam, lParam));
 		return wnd != null ? 1 : 0;
 	}
