@@ -357,29 +357,29 @@ internal unsafe partial class Module1 {
 
     internal static void bhp(SLDBManaged* b) {}
 
-    internal static std.fx* bjf(std.ga* b, std.fx* g) {
+    internal static std._Tree_iterator* bjf(std._Tree* b, std._Tree_iterator* g) {
 	    *(int*)g = *(int*)b;
 	    return g;
     }
 
-    internal static void bjg(std.gd* b) {
+    internal static void bjg(std._Tree_val* b) {
 	    ayf (b->_Myhead, 1, 20);
     }
 
-    internal static std.gd* bji(std.gd* b, std.ge* _Parg) {
+    internal static std._Tree_val* bji(std._Tree_val* b, std.allocator* _Parg) {
 	    b->_Myhead = null;
 	    b->_Mysize = 0;
 	    b->_Myhead = bjm (b);
 	    return b;
     }
 
-    internal static void bjp(std.ga* b, std.gc* _Rootnode) {
-	    std.gc* leftNode = _Rootnode;
+    internal static void bjp(std._Tree* b, std._Tree_node* _Rootnode) {
+	    std._Tree_node* leftNode = _Rootnode;
 	    if (_Rootnode->_Isnil == '\0') {
 		    do {
 			    bjp (b, _Rootnode->_Right);
 			    leftNode = _Rootnode->_Left;
-			    bva ((ATL.CString*)&_Rootnode->_Myval);
+			    bva (&_Rootnode->_Myval);
 			    ayf (_Rootnode, 1, 20);
 			    _Rootnode = leftNode;
 		    }
@@ -387,9 +387,9 @@ internal unsafe partial class Module1 {
 	    }
     }
 
-    internal static void bjv(fy* b) {
-	    fy.CNode* i;
-	    for (i = b->_Myhead; i != null; bva ((ATL.CString*)&i->_Myval.second), i = i->_Next)
+    internal static void bjv(CList<CStringPair>* b) {
+	    CList<CStringPair>.CNode* i;
+	    for (i = b->_Myhead; i != null; bva (&i->_Myval.second), i = i->_Next)
 	    {
 	    }
 	    b->_Myhead = null;
@@ -582,7 +582,7 @@ internal unsafe partial class Module1 {
     }
 
     [SecuritySafeCritical]
-    internal static StudioLineUI.FilterPresets blt(gh* b) {
+    internal static StudioLineUI.FilterPresets blt(FilterPresetsRoot* b) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         return (StudioLineUI.FilterPresets)gchandle.Target;
@@ -604,7 +604,7 @@ internal unsafe partial class Module1 {
     }
 
     [SecuritySafeCritical]
-    internal static StudioLineUI.FilterPresets blz(gh* b) {
+    internal static StudioLineUI.FilterPresets blz(FilterPresetsRoot* b) {
         System.IntPtr value = new System.IntPtr(b->h);
         System.Runtime.InteropServices.GCHandle gchandle = (System.Runtime.InteropServices.GCHandle)value;
         return (StudioLineUI.FilterPresets)gchandle.Target;
@@ -612,7 +612,7 @@ internal unsafe partial class Module1 {
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static gh* bma(gh* b, StudioLineUI.FilterPresets t) {
+    internal static FilterPresetsRoot* bma(FilterPresetsRoot* b, StudioLineUI.FilterPresets t) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = t;
@@ -621,7 +621,7 @@ internal unsafe partial class Module1 {
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void bmb(gh* b) {
+    internal static void bmb(FilterPresetsRoot* b) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Free();
@@ -630,7 +630,7 @@ internal unsafe partial class Module1 {
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static gh* bmc(gh* b) {
+    internal static FilterPresetsRoot* bmc(FilterPresetsRoot* b) {
         System.IntPtr value = (IntPtr)GCHandle.Alloc(null);
         b->h = (int)value.ToPointer();
         return b;
@@ -686,12 +686,12 @@ internal unsafe partial class Module1 {
         return num;
     }
 
-    internal static void boi(std.hf* b) {
+    internal static void boi(std._List_val* b) {
 	    ayf (b->_Myhead, 1, 12);
     }
 
-    internal static void bov(hd* b) {
-	    hd.CNode* i;
+    internal static void bov(CList<int>* b) {
+	    CList<int>.CNode* i;
 	    for (i = b->_Myhead; i != null; i = i->_Next)
 	    {
 	    }
@@ -704,9 +704,9 @@ internal unsafe partial class Module1 {
 	    b->_Pfirstblock = null;
     }
 
-    internal static void box(hi* b) {
-	    hi.CNode* i;
-	    for (i = b->_Myhead; i != null; bva ((ATL.CString*)&i->_Myval), i = i->_Next)
+    internal static void box(CList<ATL.CString>* b) {
+	    CList<ATL.CString>.CNode* i;
+	    for (i = b->_Myhead; i != null; bva (&i->_Myval), i = i->_Next)
 	    {
 	    }
 
@@ -724,8 +724,8 @@ internal unsafe partial class Module1 {
 
     internal static void bpc(NewObjectTree* b) {}
 
-    internal static void bpf(hk* b) {
-	    hk.CNode* i;
+    internal static void bpf(CList<int>* b) {
+	    CList<int>.CNode* i;
 	    for (i = b->_Myhead; i != null; i = i->_Next)
 	    {
 	    }

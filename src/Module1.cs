@@ -12,17 +12,17 @@ using System.Windows.Interop;
 
 unsafe partial class Module1
 {
-	internal static HmString* avr(HmString* b, ATL.am *stringSrc)
+	internal static HmString* avr(HmString* b, ATL.CString *stringSrc)
 	{
 		var emptyString = HmGetEmptyString();
 		*(int*)b = *(int*)emptyString;
-		avs(b, bux((ATL.at*)stringSrc));
+		avs(b, bux((ATL.CSimpleStringT*)stringSrc));
 		return b;
 	}
 
-	internal static HmString* avs(HmString* b, ATL.am* stringSrc)
+	internal static HmString* avs(HmString* b, ATL.CString* stringSrc)
 	{
-		avs(b, bux((ATL.at*)stringSrc));
+		avs(b, bux((ATL.CSimpleStringT*)stringSrc));
 		return b;
 	}
 
@@ -81,21 +81,21 @@ unsafe partial class Module1
 
 	internal static void axc(SLWatermarkDlg* b, int cx, int cy)
 	{
-		if (axj((an*)((byte*)b + 180)) is not null)
+		if (axj((SLWPFDlgHostGridRoot*)((byte*)b + 180)) is not null)
 		{
 			aya((SLWPFDlgHost*)((byte*)b + 168), cx, cy);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal static WaterMark axe(aq* b)
+	internal static WaterMark axe(WaterMarkRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (WaterMark)((GCHandle)intPtr).Target;
 	}
 
 	[SecuritySafeCritical]
-	internal static WaterMark axf(aq* b)
+	internal static WaterMark axf(WaterMarkRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (WaterMark)((GCHandle)intPtr).Target;
@@ -103,7 +103,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static aq* axg(aq* b, WaterMark t)
+	internal static WaterMarkRoot* axg(WaterMarkRoot* b, WaterMark t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -113,7 +113,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axh(aq* b)
+	internal static void axh(WaterMarkRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -122,7 +122,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static aq* axi(aq* b)
+	internal static WaterMarkRoot* axi(WaterMarkRoot* b)
 	{
 		IntPtr value = (IntPtr)GCHandle.Alloc(null);
 		*(int*)b = (int)value.ToPointer();
@@ -130,7 +130,7 @@ unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static SLWPFDlgHostGrid axj(an* b)
+	internal static SLWPFDlgHostGrid axj(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
@@ -138,7 +138,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static an* axk(an* b, SLWPFDlgHostGrid t)
+	internal static SLWPFDlgHostGridRoot* axk(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGrid t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -148,7 +148,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axl(an* b)
+	internal static void axl(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -156,7 +156,7 @@ unsafe partial class Module1
 	}
 
 	[SpecialName]
-	internal static an* axm(an* b, an* r)
+	internal static SLWPFDlgHostGridRoot* axm(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGridRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -167,7 +167,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axn(ae* b)
+	internal static void axn(SLActionRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -175,7 +175,7 @@ unsafe partial class Module1
 	}
 
 	[SpecialName]
-	internal static ae* axo(ae* b, ae* r)
+	internal static SLActionRoot* axo(SLActionRoot* b, SLActionRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -184,14 +184,14 @@ unsafe partial class Module1
 		return b;
 	}
 
-	internal static void axt(ap* b)
+	internal static void axt(CStringList* b)
 	{
-		var node = *(ap.CNode**)((byte*)b + 4);
-		ap.CNode* next;
+		var node = *(CStringList.CNode**)((byte*)b + 4);
+		CStringList.CNode* next;
 		for (; node != null; node = next)
 		{
-			next = *(ap.CNode**)node;
-			btb((ATL.ao*)((byte*)node + 8));
+			next = *(CStringList.CNode**)node;
+			bva((ATL.CString*)((byte*)node + 8));
 		}
 
 		*(int*)((byte*)b + 12) = 0;
@@ -229,7 +229,7 @@ unsafe partial class Module1
 
 	internal static void aya(SLWPFDlgHost* b, int nWidth, int nHeight)
 	{
-		if (axj((an*)((byte*)b + 12)) is not null)
+		if (axj((SLWPFDlgHostGridRoot*)((byte*)b + 12)) is not null)
 		{
 			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 16)) + 32));
 			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 8)) + 32));
@@ -237,14 +237,14 @@ unsafe partial class Module1
 			int dpiX = GetDeviceCaps(hdc, 88);
 			var dpiY = GetDeviceCaps(hdc, 90);
 			ReleaseDC(0, hdc);
-			ayb((an*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
-			ayb((an*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
+			ayb((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
+			ayb((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
 			MoveWindow(*(int*)((byte*)b + 8), 0, 0, nWidth, nHeight, 0);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal static SLWPFDlgHostGrid ayb(an* b)
+	internal static SLWPFDlgHostGrid ayb(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
@@ -252,7 +252,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static an* axm(an* b)
+	internal static SLWPFDlgHostGridRoot* axm(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr value = (IntPtr)GCHandle.Alloc(null);
 		*(int*)b = (int)value.ToPointer();
@@ -260,14 +260,14 @@ unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static SLAction ayc(ae* b)
+	internal static SLAction ayc(SLActionRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLAction)((GCHandle)intPtr).Target;
 	}
 
 	[SecuritySafeCritical]
-	internal static SLAction ayd(ae* b)
+	internal static SLAction ayd(SLActionRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLAction)((GCHandle)intPtr).Target;
@@ -570,7 +570,7 @@ unsafe partial class Module1
 		Marshal.FreeHGlobal(intPtr2);
 	}
 
-	internal static void baq(ATL.am* strValue)
+	internal static void baq(ATL.CString* strValue)
 	{
 		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(WPFPageHost.hostedPage.mc.SearchString);
 		buz(strValue, ptr);

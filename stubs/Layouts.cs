@@ -34,16 +34,16 @@ unsafe struct SLLicenseManagement
 unsafe struct CSLMessageBoxWithCallbackData { public int _mbActivateRequestCloseMessageBoxIfOpen; public int _mlMessageBoxDialogResult; }
 unsafe struct WindowsVersion { public int _mePlatform; public enum WinVersion { } }
 
-// gcroot<T>: a GCHandle kept in 32 bits
-unsafe struct an { public int h; }
-unsafe struct aq { public int h; }
-unsafe struct ae { public int h; }
-unsafe struct gh { public int h; }
+// gcroot<T> of the grid, the watermark, the action and the filter presets: a GCHandle kept in 32 bits
+unsafe struct SLWPFDlgHostGridRoot { public int h; }
+unsafe struct WaterMarkRoot { public int h; }
+unsafe struct SLActionRoot { public int h; }
+unsafe struct FilterPresetsRoot { public int h; }
 
 // The dialog host: +8 the HwndSource's window, +12 the grid's root, +16 the dialog's window
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-unsafe struct SLWPFDlgHost { [FieldOffset(8)] public int _mhWndSource; [FieldOffset(12)] public an _mGrid; [FieldOffset(16)] public int _mhWndParent; }
-unsafe struct SLWpfFilterPresetsHost { public SLWPFDlgHost _mDialog; public gh _mFilterPresets; }
+unsafe struct SLWPFDlgHost { [FieldOffset(8)] public int _mhWndSource; [FieldOffset(12)] public SLWPFDlgHostGridRoot _mGrid; [FieldOffset(16)] public int _mhWndParent; }
+unsafe struct SLWpfFilterPresetsHost { public SLWPFDlgHost _mDialog; public FilterPresetsRoot _mFilterPresets; }
 unsafe struct SLWpfFilterPresets { public SLWpfFilterPresetsHost* _mDialog; public int _mbInitialized; }
 
 // The watermark dialog: its CDialog lies 168 bytes before it, its SLWPFDlgHost 168 bytes after
@@ -75,9 +75,9 @@ unsafe struct _bstr_t
 	public struct Data_t { [FieldOffset(0)] public char* m_wsz; [FieldOffset(4)] public int m_RefCount; [FieldOffset(8)] public int m_wReserved; }
 }
 
-// MFC CList: head read at +4, then +8, +12, +16 cleared, the plex chain at +20; a node's next at +0, its element at +8
+// MFC CStringList: head read at +4, then +8, +12, +16 cleared, the plex chain at +20; a node's next at +0, its element at +8
 [StructLayout(LayoutKind.Explicit, Size = 32)]
-unsafe struct ap
+unsafe struct CStringList
 {
 	[FieldOffset(4)] public CNode* _Myhead;
 	[FieldOffset(12)] public int _Mysize;
@@ -86,56 +86,26 @@ unsafe struct ap
 	[FieldOffset(24)] public CNode* _Mytail;
 
 	[StructLayout(LayoutKind.Explicit, Size = 24)]
-	public struct CNode { [FieldOffset(0)] public CNode* _Next; [FieldOffset(8)] public ATL.ao _Myval; [FieldOffset(16)] public CNode* _Prev; }
+	public struct CNode { [FieldOffset(0)] public CNode* _Next; [FieldOffset(8)] public ATL.CString _Myval; [FieldOffset(16)] public CNode* _Prev; }
 }
 
-unsafe struct fy
+// MFC CList<T>, with the members the bridge names
+unsafe struct CList<T> where T : unmanaged
 {
 	public CNode* _Myhead, _Mytail;
 	public int _Mysize;
 	public CNode* _Pfree;
 	public void* _Pfirstblock;
 
-	public struct CNode { public CNode* _Next, _Prev; public Pair _Myval; }
-	public struct Pair { public ATL.CString first, second; }
+	public struct CNode { public CNode* _Next, _Prev; public T _Myval; }
 }
 
-unsafe struct hd
-{
-	public CNode* _Myhead, _Mytail;
-	public int _Mysize;
-	public CNode* _Pfree;
-	public void* _Pfirstblock;
-
-	public struct CNode { public CNode* _Next, _Prev; public int _Myval; }
-}
-
-unsafe struct hi
-{
-	public CNode* _Myhead, _Mytail;
-	public int _Mysize;
-	public CNode* _Pfree;
-	public void* _Pfirstblock;
-
-	public struct CNode { public CNode* _Next, _Prev; public ATL.CString _Myval; }
-}
-
-unsafe struct hk
-{
-	public CNode* _Myhead, _Mytail;
-	public int _Mysize;
-	public CNode* _Pfree;
-	public void* _Pfirstblock;
-
-	public struct CNode { public CNode* _Next, _Prev; public int _Myval; }
-}
+unsafe struct CStringPair { public ATL.CString first, second; }
 
 namespace ATL
 {
 	unsafe struct CString { public int m_pszData; }
-	unsafe struct am { public int m_pszData; }
-	unsafe struct ao { public int m_pszData; }
-	unsafe struct at { public int m_pszData; }
+	unsafe struct CSimpleStringT { public int m_pszData; }
 	unsafe struct CComBSTR { public char* m_str; }
 	unsafe struct COleDateTime { public double m_dt; public int m_status; }
 	unsafe struct COleDateTimeSpan { public double m_span; public int m_status; }
@@ -144,12 +114,12 @@ namespace ATL
 namespace std
 {
 	// _Tree_node: a head node is its own parent and children, with _Isnil set
-	unsafe struct gc { public gc* _Left, _Parent, _Right; public char _Color, _Isnil; public ATL.CString _Myval; }
-	unsafe struct ga { public gc* _Myhead; public uint _Mysize; }
-	unsafe struct gd { public gc* _Myhead; public uint _Mysize; }
-	unsafe struct ge { }
-	unsafe struct fx { public gc* _Ptr; }
-	unsafe struct hf { public void* _Myhead; public uint _Mysize; }
+	unsafe struct _Tree_node { public _Tree_node* _Left, _Parent, _Right; public char _Color, _Isnil; public ATL.CString _Myval; }
+	unsafe struct _Tree { public _Tree_node* _Myhead; public uint _Mysize; }
+	unsafe struct _Tree_val { public _Tree_node* _Myhead; public uint _Mysize; }
+	unsafe struct allocator { }
+	unsafe struct _Tree_iterator { public _Tree_node* _Ptr; }
+	unsafe struct _List_val { public void* _Myhead; public uint _Mysize; }
 }
 
 namespace Gdiplus

@@ -138,13 +138,11 @@ unsafe partial class Module1
 
 	internal static void avs(HmString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
 
-	internal static sbyte* bux(ATL.at* b) => (sbyte*)(b->m_pszData != 0 ? b->m_pszData : HmGetEmptyString()->m_pszData);
+	internal static sbyte* bux(ATL.CSimpleStringT* b) => (sbyte*)(b->m_pszData != 0 ? b->m_pszData : HmGetEmptyString()->m_pszData);
 
-	internal static void buz(ATL.am* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
+	internal static void buz(ATL.CString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
 
 	internal static void bva(ATL.CString* b) => FreeString(&b->m_pszData);
-
-	internal static void btb(ATL.ao* b) => FreeString(&b->m_pszData);
 
 	internal static char* byg(sbyte* psz) => psz != null ? SysAllocString(new string(psz)) : null;
 
@@ -160,9 +158,9 @@ unsafe partial class Module1
 
 	internal static void bve(uint psz) => delete((void*)psz);
 
-	internal static std.gc* bjm(std.gd* b)
+	internal static std._Tree_node* bjm(std._Tree_val* b)
 	{
-		var node = (std.gc*)aye(1, (uint)sizeof(std.gc), false);
+		var node = (std._Tree_node*)aye(1, (uint)sizeof(std._Tree_node), false);
 		node->_Left = node->_Parent = node->_Right = node;
 		node->_Color = (char)1;
 		node->_Isnil = (char)1;

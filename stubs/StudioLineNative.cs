@@ -34,7 +34,7 @@ unsafe partial class Module1
 	{
 		SysFreeString((uint)b->_mszXMLConfigStream);
 		b->_mszXMLConfigStream = szXMLConfigStream != null ? SysAllocString(new string(szXMLConfigStream)) : null;
-		buz((ATL.am*)&b->_mstrXMLDir, strXMLDir);
+		buz(&b->_mstrXMLDir, strXMLDir);
 		b->_mbDefaultEmpty = bDefaultEmpty ? 1 : 0;
 	}
 

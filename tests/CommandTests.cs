@@ -102,11 +102,11 @@ public unsafe class CommandTests
     public void ActionRootsHoldCopyAndFreeTheirAction()
     {
         var action = new SLAction();
-        var root = New<ae>();
+        var root = New<SLActionRoot>();
         root->h = (int)GCHandle.ToIntPtr(GCHandle.Alloc(action));
         Assert.Same(action, Module1.ayc(root));
 
-        var copy = Module1.axo(New<ae>(), root);
+        var copy = Module1.axo(New<SLActionRoot>(), root);
         Assert.NotEqual(root->h, copy->h);
         Module1.axn(root);
         Assert.Equal(0, root->h);

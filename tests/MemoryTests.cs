@@ -8,7 +8,7 @@ public unsafe class MemoryTests
     [Fact]
     public void StringsAreCopiedAssignedAndFreed()
     {
-        var source = New<ATL.am>();
+        var source = New<ATL.CString>();
         Module1.buz(source, A("photo.jpg"));
         var copy = Module1.avr(New<HmString>(), source);
         Assert.Equal("photo.jpg", S(copy->m_pszData));
@@ -53,13 +53,13 @@ public unsafe class MemoryTests
     [Fact]
     public void MfcListsFreeTheirElementsAndBlocks()
     {
-        var list = New<ap>();
-        var block = Plex(2, sizeof(ap.CNode));
-        ap.CNode* node1 = (ap.CNode*)(block + 8), node2 = node1 + 1;
+        var list = New<CStringList>();
+        var block = Plex(2, sizeof(CStringList.CNode));
+        CStringList.CNode* node1 = (CStringList.CNode*)(block + 8), node2 = node1 + 1;
         node1->_Next = node2;
         node2->_Prev = node1;
-        Module1.buz((ATL.am*)&node1->_Myval, A("a"));
-        Module1.buz((ATL.am*)&node2->_Myval, A("b"));
+        Module1.buz(&node1->_Myval, A("a"));
+        Module1.buz(&node2->_Myval, A("b"));
         list->_Myhead = node1;
         list->_Mytail = node2;
         list->_Mysize = 2;
@@ -69,24 +69,24 @@ public unsafe class MemoryTests
         Assert.Equal(blocks - 3, Module1.s_nHeapBlocks);
         Assert.True(list->_Myhead == null && list->_Mysize == 0 && list->_Pfirstblock == 0);
 
-        var pairs = New<fy>();
-        block = Plex(1, sizeof(fy.CNode));
-        var pair = (fy.CNode*)(block + 8);
-        Module1.buz((ATL.am*)&pair->_Myval.second, A("value"));
+        var pairs = New<CList<CStringPair>>();
+        block = Plex(1, sizeof(CList<CStringPair>.CNode));
+        var pair = (CList<CStringPair>.CNode*)(block + 8);
+        Module1.buz(&pair->_Myval.second, A("value"));
         pairs->_Myhead = pairs->_Mytail = pair;
         pairs->_Pfirstblock = block;
-        var strings = New<hi>();
-        block = Plex(1, sizeof(hi.CNode));
-        var text = (hi.CNode*)(block + 8);
-        Module1.buz((ATL.am*)&text->_Myval, A("text"));
+        var strings = New<CList<ATL.CString>>();
+        block = Plex(1, sizeof(CList<ATL.CString>.CNode));
+        var text = (CList<ATL.CString>.CNode*)(block + 8);
+        Module1.buz(&text->_Myval, A("text"));
         strings->_Myhead = strings->_Mytail = text;
         strings->_Pfirstblock = block;
-        var ints = New<hd>();
-        ints->_Pfirstblock = Plex(1, sizeof(hd.CNode));
-        ints->_Myhead = (hd.CNode*)((byte*)ints->_Pfirstblock + 8);
-        var ids = New<hk>();
-        ids->_Pfirstblock = Plex(1, sizeof(hk.CNode));
-        ids->_Myhead = (hk.CNode*)((byte*)ids->_Pfirstblock + 8);
+        var ints = New<CList<int>>();
+        ints->_Pfirstblock = Plex(1, sizeof(CList<int>.CNode));
+        ints->_Myhead = (CList<int>.CNode*)((byte*)ints->_Pfirstblock + 8);
+        var ids = New<CList<int>>();
+        ids->_Pfirstblock = Plex(1, sizeof(CList<int>.CNode));
+        ids->_Myhead = (CList<int>.CNode*)((byte*)ids->_Pfirstblock + 8);
 
         blocks = Module1.s_nHeapBlocks;
         Module1.bjv(pairs);
@@ -100,18 +100,18 @@ public unsafe class MemoryTests
     [Fact]
     public void TreesAndListsFreeTheirNodesAndHeads()
     {
-        var tree = Module1.bji(New<std.gd>(), null);
+        var tree = Module1.bji(New<std._Tree_val>(), null);
         var head = tree->_Myhead;
         Assert.True(head->_Isnil == 1 && head->_Left == head && head->_Right == head);
-        std.gc* root = New<std.gc>(), left = New<std.gc>();
+        std._Tree_node* root = New<std._Tree_node>(), left = New<std._Tree_node>();
         root->_Left = left;
         root->_Right = left->_Left = left->_Right = head;
-        Module1.buz((ATL.am*)&root->_Myval, A("root"));
-        Module1.buz((ATL.am*)&left->_Myval, A("left"));
+        Module1.buz(&root->_Myval, A("root"));
+        Module1.buz(&left->_Myval, A("left"));
 
-        var list = New<std.hf>();
+        var list = New<std._List_val>();
         int blocks = Module1.s_nHeapBlocks;
-        Module1.bjp((std.ga*)tree, root);
+        Module1.bjp((std._Tree*)tree, root);
         Assert.Equal(blocks - 4, Module1.s_nHeapBlocks);
         Module1.bjg(tree);
         list->_Myhead = Module1.aye(1, 12, false);
