@@ -11,63 +11,63 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 internal unsafe partial class Module1 {
-    internal static void bda() {
+    internal static void SelectMetaTab() {
         WPFPageHost.hostedPage.mc.SelectMetaTab();
     }
 
-    internal static void bdb() {
+    internal static void SelectKeywordsTab() {
         WPFPageHost.hostedPage.mc.SelectKeywordsTab();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bdc() {
+    internal static bool IsEnhanceTabSelected() {
         return WPFPageHost.hostedPage.mc.IsEnhanceTabSelected();
     }
 
-    internal static void bdd() {
+    internal static void SelectEnhanceTab() {
         WPFPageHost.hostedPage.mc.SelectEnhanceTab(true);
     }
 
-    internal static int bde([MarshalAs(UnmanagedType.U1)] bool bIncludeBottomBar) {
+    internal static int GetToolbarHeight([MarshalAs(UnmanagedType.U1)] bool bIncludeBottomBar) {
         return WPFPageHost.hostedPage.mc.GetToolbarHeight(bIncludeBottomBar);
     }
 
-    internal static void bdf(sbyte* strCulture) {
+    internal static void SetUICulture(sbyte* strCulture) {
         WPFPageHost.hostedPage.mc.SetUICulture(new string(strCulture));
     }
 
-    internal static void bdg([MarshalAs(UnmanagedType.U1)] bool bModified) {
-        if (vr != bModified) {
+    internal static void SetPageModified([MarshalAs(UnmanagedType.U1)] bool bModified) {
+        if (s_bPageModified != bModified) {
             WPFPageHost.hostedPage.mc.SetPageModifiedIcon(bModified);
-            vr = bModified;
+            s_bPageModified = bModified;
         }
     }
 
-    internal static void bdh(sbyte* Tip) {
+    internal static void SetRedoTip(sbyte* Tip) {
         WPFPageHost.hostedPage.mc.SetRedoTip(new string(Tip));
     }
 
-    internal static void bdi(sbyte* Tip) {
+    internal static void SetUndoTip(sbyte* Tip) {
         WPFPageHost.hostedPage.mc.SetUndoTip(new string(Tip));
     }
 
-    internal static void bdk(sbyte* xml, [MarshalAs(UnmanagedType.U1)] bool bIsFontPropertyCopyMode) {
+    internal static void UpdateTextEditorToolbar(sbyte* xml, [MarshalAs(UnmanagedType.U1)] bool bIsFontPropertyCopyMode) {
         WPFPageHost.hostedPage.mc.UpdateTextEditorToolbar(new string(xml), bIsFontPropertyCopyMode);
     }
 
-    internal static void bdl([MarshalAs(UnmanagedType.U1)] bool bON) {
+    internal static void SetTextEditorCopyMode([MarshalAs(UnmanagedType.U1)] bool bON) {
         WPFPageHost.hostedPage.mc.TextEditorCopyMode = bON;
     }
 
-    internal static void bdm(sbyte* str) {
+    internal static void SetSortCriteria(sbyte* str) {
         WPFPageHost.hostedPage.mc.SortCriteriaString(new string(str));
     }
 
-    internal static void bdn(int nUIRoomValue) {
+    internal static void SetRoom(int nUIRoomValue) {
         WPFPageHost.hostedPage.mc.Room = (StudioLineRoom)nUIRoomValue;
     }
 
-    internal static void bdo(int nPercent, sbyte* szToolTip) {
+    internal static void SetProcessorUsage(int nPercent, sbyte* szToolTip) {
 	    if (WPFPageHost.s_bHostedPageInitialized) {
             if (nPercent >= 0) {
                 WPFPageHost.hostedPage.mc.ProcessorUsage = nPercent;
@@ -78,79 +78,79 @@ internal unsafe partial class Module1 {
 	    }
     }
 
-    internal static void bdp(sbyte* szToolTip) {
+    internal static void SetProcessorUsageTooltip(sbyte* szToolTip) {
         if (WPFPageHost.s_bHostedPageInitialized && szToolTip != null) {
             WPFPageHost.hostedPage.mc.ProcessorUsageTooltip =  new string(szToolTip);
         }
     }
 
-    internal static void bdq() {
+    internal static void VariablesModified() {
         if (WPFPageHost.s_bHostedPageInitialized) {
             WPFPageHost.hostedPage.mc.VariablesModified();
         }
     }
 
-    internal static void bdr([MarshalAs(UnmanagedType.U1)] bool isIAFilter) {
+    internal static void SetIAFilterMode([MarshalAs(UnmanagedType.U1)] bool isIAFilter) {
         WPFPageHost.hostedPage.mc.InIAFilterMode = isIAFilter;
     }
 
-    internal static void bds() {
+    internal static void SelectTimeLineTab() {
         WPFPageHost.hostedPage.mc.SelectTimeLineTab();
     }
 
-    internal static void bdt() {
+    internal static void SelectOrgTab() {
         WPFPageHost.hostedPage.mc.SelectOrgTab();
     }
 
-    internal static void bdu(ATL.CString* Fname) {
-        bva(Fname);
+    internal static void FreeFileName(ATL.CString* Fname) {
+        Destruct(Fname);
     }
 
-    internal static void bea(int Mode) {
+    internal static void UpdateTimeLineViewMode(int Mode) {
         WPFPageHost.hostedPage.mc.UpdateTimeLineViewMode(Mode);
     }
 
     internal static void bec(int nImageID) {
     }
 
-    internal static void bed() {
+    internal static void ViewGalleryMode() {
 		WPFPageHost.hostedPage.mc.ViewGalleryMode ();
 	}
 
-    internal static void bef(int nInitialDirID) {
+    internal static void ShowIASettings(int nInitialDirID) {
         WPFPageHost.hostedPage.mc.BottomBarVar.ShowIASettings(nInitialDirID);
     }
 
-    internal static void beg(int nDirID, sbyte* szAlbumName) {
+    internal static void SetFolderInfo(int nDirID, sbyte* szAlbumName) {
         string szTemp = new string(szAlbumName);
 
 	    WPFPageHost.hostedPage.mc.SetFolderInfo (nDirID, szTemp);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bei() {
+    internal static bool IsIndexerRunning() {
         return WPFPageHost.hostedPage.mc.IsIndexerRunning();
     }
 
-    internal static void bej() {
+    internal static void RefreshClients() {
         WPFPageHost.hostedPage.mc.RefreshClients ();
 		WPFPageHost.hostedPage.mc.RefreshGUI ();
     }
 
-    internal static void bek([MarshalAs(UnmanagedType.U1)] bool bEnable) {
+    internal static void SetCommandsDisabled([MarshalAs(UnmanagedType.U1)] bool bEnable) {
         WPFPageHost.hostedPage.mc.CommandsDisabled = bEnable;
     }
 
-    internal static void bel([MarshalAs(UnmanagedType.U1)] bool bDisable) {
+    internal static void SetRoomSwitchDisabled([MarshalAs(UnmanagedType.U1)] bool bDisable) {
         WPFPageHost.hostedPage.mc.RoomSwitchDisabled = bDisable;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bem() {
+    internal static bool IsRightBarVisible() {
         return WPFPageHost.hostedPage.mc.IsRightBarVisible();
     }
 
-    internal static void ben(int nImageID, sbyte* szFileName, sbyte* RAWParam, sbyte* szFilter) {
+    internal static void SetFilterParam(int nImageID, sbyte* szFileName, sbyte* RAWParam, sbyte* szFilter) {
 	    String fname = new string(szFileName);
 	    String raw = new string (RAWParam);
 	    String filterStr = new string(szFilter);
@@ -158,54 +158,54 @@ internal unsafe partial class Module1 {
         WPFPageHost.hostedPage.mc.SetFilterParam (nImageID, fname, raw, filterStr);
     }
 
-    internal static void beo(int nImageID, sbyte* strName, int nSizeX, int nSizeY) {
+    internal static void SetNameAndSize(int nImageID, sbyte* strName, int nSizeX, int nSizeY) {
         WPFPageHost.hostedPage.mc.SetNameAndSize (nImageID, new string(strName), nSizeX, nSizeY);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bep() {
+    internal static bool IsCropDialogVisible() {
         return WPFPageHost.hostedPage.mc.IsCropDialogVisible ();
     }
 
-    internal static void beq() {
+    internal static void ShowCropDialog() {
         WPFPageHost.hostedPage.mc.ShowCropDialog ();
     }
 
-    internal static void ber() {
+    internal static void HideCropDialog() {
         WPFPageHost.hostedPage.mc.HideCropDialog ();
     }
 
-    internal static void bes([MarshalAs(UnmanagedType.U1)] bool bShow) {
+    internal static void ShowHint([MarshalAs(UnmanagedType.U1)] bool bShow) {
         WPFPageHost.hostedPage.mc.ShowHint (bShow);
     }
 
-    internal static void bet(sbyte* Header, sbyte* szText, [MarshalAs(UnmanagedType.U1)] bool ShowGetNeverShowAgain, sbyte* Help, int GoBtn, sbyte* GoBtnText) {
+    internal static void SetHintInfoText(sbyte* Header, sbyte* szText, [MarshalAs(UnmanagedType.U1)] bool ShowGetNeverShowAgain, sbyte* Help, int GoBtn, sbyte* GoBtnText) {
         WPFPageHost.hostedPage.mc.HintInfoText(new string(Header), new string(szText), ShowGetNeverShowAgain, new string(Help), GoBtn, new string(GoBtnText));
     }
 
-    internal static void bew() {
+    internal static void SetFocusToAutoComplete() {
         WPFPageHost.hostedPage.mc.SetFocusToAutoComplete();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bex() {
+    internal static bool IsVariablesListThere() {
         return WPFPageHost.hostedPage.mc.IsVariablesListThere();
     }
 
-    internal static void bey() {
+    internal static void HideVariables() {
         WPFPageHost.hostedPage.mc.HideVariables();
     }
 
-    internal static void bez(sbyte* str) {
+    internal static void SetCurrentDirName(sbyte* str) {
         string strTemp = new string(str);
         WPFPageHost.hostedPage.mc.BottomBarVar.CurrentDirName = strTemp;
     }
 
-    internal static void bfb(int nImageID, int nCallerID) {
+    internal static void OpenImageViewer(int nImageID, int nCallerID) {
         WPFPageHost.hostedPage.mc.OpenImageViewer (nImageID, nCallerID);
     }
 
-    internal static void bfc(IStream* stream) {
+    internal static void SetPreviewOrigPic(IStream* stream) {
 	    if (stream != null) {
             IntPtr idpt = new IntPtr((void*)stream);
             object obj = Marshal.GetObjectForIUnknown(idpt);
@@ -216,7 +216,7 @@ internal unsafe partial class Module1 {
         }     
     }
 
-    internal static void bfd(IStream* stream) {
+    internal static void SetPreviewFilteredPic(IStream* stream) {
 	    if (stream != null) {
             IntPtr idpt = new IntPtr((void*)stream);
             object obj = Marshal.GetObjectForIUnknown(idpt);
@@ -224,55 +224,55 @@ internal unsafe partial class Module1 {
 	    }	    
     }
 
-    internal static void bfe(int nImageID, int CX, int CY, int LoadSizeCX, int LoadSizeCY) {
+    internal static void SetPreviewFilteredSize(int nImageID, int CX, int CY, int LoadSizeCX, int LoadSizeCY) {
         WPFPageHost.hostedPage.mc.SetPreviewFilteredSize (nImageID, CX, CY, LoadSizeCX, LoadSizeCY);
     }
 
-    internal static void bff(int nImageID) {
+    internal static void UpdateFilter(int nImageID) {
         WPFPageHost.hostedPage.mc.UpdateFilter (nImageID);
     }
 
-    internal static void bfg(int nImageID, int nCallerID) {
+    internal static void SelectPreviewPic(int nImageID, int nCallerID) {
         WPFPageHost.hostedPage.mc.SelectPreviewPic (nImageID, nCallerID);
     }
 
-    internal static int bfh() {
+    internal static int GetPreviewedImageID() {
         return WPFPageHost.hostedPage.mc.GetPreviewedImageID();
     }
     
 
-    internal static void bfj(int nImgID) {
+    internal static void DescriptorsChangedForImage(int nImgID) {
         WPFPageHost.hostedPage.mc.DescriptorsChangedForImage (nImgID);
     }
 
-    internal static void bfl(int X, int Y) {
+    internal static void ShowSlideShowControls(int X, int Y) {
         WPFPageHost.hostedPage.mc.ShowSlideShowControls(X, Y);
     }
 
-    internal static void bfm() {
+    internal static void CloseSlideShowController() {
         WPFPageHost.hostedPage.mc.CloseSlideShowController ();
     }
 
-    internal static double bfn() {
+    internal static double GetScaleFactor() {
         return WPFPageHost.hostedPage.mc.ScaleFactor;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bfo() {
+    internal static bool IsMouseOverImagePreview() {
         return WPFPageHost.hostedPage.mc.MouseOverImagePreview;
     }
 
-    internal static void bfp([MarshalAs(UnmanagedType.U1)] bool IsOn) {
+    internal static void SetColorPickerMode([MarshalAs(UnmanagedType.U1)] bool IsOn) {
         WPFPageHost.hostedPage.mc.ColorPickerMode = IsOn;
     }
 
-    internal static void* bfq() {
+    internal static void* GetFilteredBitmapHandle() {
         IntPtr h = WPFPageHost.hostedPage.mc.wndPreview.FilteredBitmapHandle();
 
         return h.ToPointer();
     }
 
-    internal static int bfy() {
+    internal static int CreateProgressBar() {
         StudioLineMainFrame mw;
 	    SLProgress progBar = new SLProgress ();
         
@@ -285,14 +285,14 @@ internal unsafe partial class Module1 {
 	    return progBar.Show(WPFPageHost.hostedPage.mc);
     }
 
-    internal static void bfz(int ProgBarIdx, int nPos) {
+    internal static void SetProgressBarPos(int ProgBarIdx, int nPos) {
 	    SLProgress progBar = SLProgress.GetProgBar (ProgBarIdx);
 	    if (progBar != null) {
 		    progBar.Position = nPos;
 	    }
     }
 
-    internal static void bgd(int progBarIdx, [MarshalAs(UnmanagedType.U1)] bool bVisible) {    
+    internal static void ShowHideProgressCancel(int progBarIdx, [MarshalAs(UnmanagedType.U1)] bool bVisible) {    
 	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
 	    if (progBar != null) {
 		    progBar.ShowHideCancel (bVisible);
@@ -300,7 +300,7 @@ internal unsafe partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bge(int progBarIdx) {	
+    internal static bool IsProgressCancelClicked(int progBarIdx) {	
 	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
 	    if (progBar != null) {
 		    return progBar.CancelClicked;
@@ -308,7 +308,7 @@ internal unsafe partial class Module1 {
 	    return false;
     }
 
-    internal static void bgf(int progBarIdx) {
+    internal static void DestroyProgressBar(int progBarIdx) {
 	    SLProgress progBar = SLProgress.GetProgBar (progBarIdx);
 	    if (progBar != null) {
 		    progBar.DestroyWnd();
@@ -316,12 +316,12 @@ internal unsafe partial class Module1 {
 	    }        
     }
 
-    internal static void bgi(HWND__* hwnd) {
+    internal static void SetMainFrameHandle(HWND__* hwnd) {
 	    IntPtr h = new IntPtr((void*)hwnd);
         MainView.MainFrameHandle = h;
     }
 
-    internal static void bgj(int x, int y, int cx, int cy) {
+    internal static void RepositionFrames(int x, int y, int cx, int cy) {
         if (WPFPageHost.Initialized) {
             WPFPageHost.hostedPage.mc.UpdatePositions();
         }
@@ -329,19 +329,19 @@ internal unsafe partial class Module1 {
         StudioLineMainFrame.RepositionFrames(x, y, cx, cy);
     }
 
-    internal static MCTransfer* bgl(MCTransfer* b) {
+    internal static MCTransfer* Construct(MCTransfer* b) {
         return b;
     }
 
-    internal static void bgm(MCTransfer* b) {}
+    internal static void Destruct(MCTransfer* b) {}
 
-    internal static PrintManaged* bha(PrintManaged* b) {
+    internal static PrintManaged* Construct(PrintManaged* b) {
         return b;
     }
     
-    internal static void bhb(PrintManaged* b) {}
+    internal static void Destruct(PrintManaged* b) {}
 
-    internal static void bhn(SLDBManaged* b, SLDBManaged.SLDBAction eAction) {
+    internal static void OnDBAction(SLDBManaged* b, SLDBManaged.SLDBAction eAction) {
         SLDBCommandArgs cmdArgs = new SLDBCommandArgs(SLRoutedDBEventCommands.Undefined, (object)0);
         switch (eAction) {
             case SLDBManaged.SLDBAction.SLDBActionEditComplete:
@@ -352,51 +352,51 @@ internal unsafe partial class Module1 {
                 break;
         }
 
-        bho(cmdArgs);
+        RaiseDBEvent(cmdArgs);
     }
 
-    internal static void bhp(SLDBManaged* b) {}
+    internal static void Destruct(SLDBManaged* b) {}
 
-    internal static std._Tree_iterator* bjf(std._Tree* b, std._Tree_iterator* g) {
+    internal static std._Tree_iterator* End(std._Tree* b, std._Tree_iterator* g) {
 	    *(int*)g = *(int*)b;
 	    return g;
     }
 
-    internal static void bjg(std._Tree_val* b) {
-	    ayf (b->_Myhead, 1, 20);
+    internal static void FreeHeadNode(std._Tree_val* b) {
+	    Deallocate (b->_Myhead, 1, 20);
     }
 
-    internal static std._Tree_val* bji(std._Tree_val* b, std.allocator* _Parg) {
+    internal static std._Tree_val* Construct(std._Tree_val* b, std.allocator* _Parg) {
 	    b->_Myhead = null;
 	    b->_Mysize = 0;
-	    b->_Myhead = bjm (b);
+	    b->_Myhead = BuyHeadNode (b);
 	    return b;
     }
 
-    internal static void bjp(std._Tree* b, std._Tree_node* _Rootnode) {
+    internal static void Erase(std._Tree* b, std._Tree_node* _Rootnode) {
 	    std._Tree_node* leftNode = _Rootnode;
 	    if (_Rootnode->_Isnil == '\0') {
 		    do {
-			    bjp (b, _Rootnode->_Right);
+			    Erase (b, _Rootnode->_Right);
 			    leftNode = _Rootnode->_Left;
-			    bva (&_Rootnode->_Myval);
-			    ayf (_Rootnode, 1, 20);
+			    Destruct (&_Rootnode->_Myval);
+			    Deallocate (_Rootnode, 1, 20);
 			    _Rootnode = leftNode;
 		    }
 		    while (leftNode->_Isnil == '\0');
 	    }
     }
 
-    internal static void bjv(CList<CStringPair>* b) {
+    internal static void RemoveAll(CList<CStringPair>* b) {
 	    CList<CStringPair>.CNode* i;
-	    for (i = b->_Myhead; i != null; bva (&i->_Myval.second), i = i->_Next)
+	    for (i = b->_Myhead; i != null; Destruct (&i->_Myval.second), i = i->_Next)
 	    {
 	    }
 	    b->_Myhead = null;
 	    b->_Mytail = null;
 	    b->_Mysize = 0;
 	    b->_Pfree = null;
-	    bua (b->_Pfirstblock);
+	    FreeDataChain (b->_Pfirstblock);
 	    b->_Pfirstblock = null;
     }
 
@@ -404,7 +404,7 @@ internal unsafe partial class Module1 {
 	    return GetPrivateProfileStringA (lpAppName, lpKeyName, lpDefault, lpReturnedString, nSize, lpFileName);
     }
 
-    internal static ATL.COleDateTimeSpan* bki(ATL.COleDateTime* b, ATL.COleDateTimeSpan* g, ATL.COleDateTime* date) {
+    internal static ATL.COleDateTimeSpan* Subtract(ATL.COleDateTime* b, ATL.COleDateTimeSpan* g, ATL.COleDateTime* date) {
 	    double startDate = b->m_dt;
 	    double startValue;
 	    if (startDate > -5.787037037037037E-06) {
@@ -434,19 +434,19 @@ internal unsafe partial class Module1 {
 	    return g;
     }
 
-    internal static void bkk(void* in_pVoid) {
+    internal static void GdiplusDelete(void* in_pVoid) {
 	    GdipFree (in_pVoid);
     }
 
-    internal static void* bkl(uint in_size) {
+    internal static void* GdiplusNew(uint in_size) {
 	    return GdipAlloc (in_size);
     }
 
-    internal static void bko(Gdiplus.Graphics* b) {
+    internal static void Destruct(Gdiplus.Graphics* b) {
 	    GdipDeleteGraphics (b->nativeGraphics);
     }
 
-    internal static Gdiplus.Status bkp(Gdiplus.Graphics* b, Gdiplus.TextRenderingHint newMode) {
+    internal static Gdiplus.Status SetTextRenderingHint(Gdiplus.Graphics* b, Gdiplus.TextRenderingHint newMode) {
 	    Gdiplus.Status status = GdipSetTextRenderingHint (b->nativeGraphics, newMode);
 	    Gdiplus.Status result;
 	    if ((uint)status != 0) {
@@ -460,7 +460,7 @@ internal unsafe partial class Module1 {
         return result;
     }
 
-    internal static Gdiplus.Status bkq(Gdiplus.Graphics* b, Gdiplus.InterpolationMode interpolationMode) {
+    internal static Gdiplus.Status SetInterpolationMode(Gdiplus.Graphics* b, Gdiplus.InterpolationMode interpolationMode) {
 	    Gdiplus.Status status = GdipSetInterpolationMode (b->nativeGraphics, interpolationMode);
 	    Gdiplus.Status result;
 	    if ((uint)status != 0) {
@@ -474,7 +474,7 @@ internal unsafe partial class Module1 {
         return result;
     }
 
-    internal static Gdiplus.Status bkr(Gdiplus.Graphics* b, Gdiplus.SmoothingMode smoothingMode) {
+    internal static Gdiplus.Status SetSmoothingMode(Gdiplus.Graphics* b, Gdiplus.SmoothingMode smoothingMode) {
 	    Gdiplus.Status status = GdipSetSmoothingMode (b->nativeGraphics, smoothingMode);
 	    Gdiplus.Status result;
 	    if ((uint)status != 0) {
@@ -488,7 +488,7 @@ internal unsafe partial class Module1 {
         return result;
     }
 
-    internal static Gdiplus.Status bks(Gdiplus.Graphics* b, Gdiplus.Image* image, int x, int y) {
+    internal static Gdiplus.Status DrawImage(Gdiplus.Graphics* b, Gdiplus.Image* image, int x, int y) {
 	    Gdiplus.GpImage* nativeImage;
 	    if (image != null) {
 		    nativeImage = image->nativeImage;
@@ -514,7 +514,7 @@ internal unsafe partial class Module1 {
         return CreateDirectoryA(lpPathName, lpSecurityAttributes);
     }
 
-    internal static _bstr_t* blg(_bstr_t* b, sbyte* s) {
+    internal static _bstr_t* Construct(_bstr_t* b, sbyte* s) {
         _bstr_t.Data_t* ptr = (_bstr_t.Data_t*)@new(sizeof(_bstr_t.Data_t));
         bool flag = false;
         _bstr_t.Data_t* result;
@@ -522,7 +522,7 @@ internal unsafe partial class Module1 {
             if (ptr != null) {
                 ptr->m_RefCount = 0;
                 ptr->m_wReserved = 1;
-                ptr->m_wsz = byg(s);
+                ptr->m_wsz = ConvertStringToBSTR(s);
                 result = ptr;
                 flag = true;
             }
@@ -544,75 +544,68 @@ internal unsafe partial class Module1 {
         return b;
     }
 
-    internal static void blj(SLWpfFilterPresets* b, CWnd* pWnd) {
-	    bly (b->_mDialog, pWnd);
+    internal static void Create(SLWpfFilterPresets* b, CWnd* pWnd) {
+	    Create (b->_mDialog, pWnd);
 	    b->_mbInitialized = 1;
     }
 
-    internal static void blk(SLWpfFilterPresets* b, int cx, int cy) {
+    internal static void OnSize(SLWpfFilterPresets* b, int cx, int cy) {
         if (0 == b->_mbInitialized) {
             return;
         }
 		
-	    blx (b->_mDialog, cx, cy);
+	    Resize (b->_mDialog, cx, cy);
     }
 
-    internal static void blm(SLWpfFilterPresets* b) {
-        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+    internal static void ClearFilterPresetList(SLWpfFilterPresets* b) {
+        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
         if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
             dialogControl.ClearFilterPresetList();
         }
     }
 
-    internal static void blr(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bPressed) {
-        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+    internal static void SetCopyButtonPressed(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bPressed) {
+        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
         if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
             dialogControl.SetCopyButtonPressed(bPressed);
         }
     }
 
-    internal static void bls(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bEnabled) {
-        StudioLineUI.FilterPresets filterPresets = blt(&b->_mDialog->_mFilterPresets);
+    internal static void SetSaveButtonState(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bEnabled) {
+        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
         if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = blt(&b->_mDialog->_mFilterPresets);
+            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
             dialogControl.SetSaveButtonState(bEnabled);
         }
     }
 
     [SecuritySafeCritical]
-    internal static StudioLineUI.FilterPresets blt(FilterPresetsRoot* b) {
+    internal static StudioLineUI.FilterPresets GetFilterPresets(FilterPresetsRoot* b) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         return (StudioLineUI.FilterPresets)gchandle.Target;
     }
 
-    internal static void blx(SLWpfFilterPresetsHost* b, int cx, int cy) {
-	    aya (&b->_mDialog, cx, cy);
+    internal static void Resize(SLWpfFilterPresetsHost* b, int cx, int cy) {
+	    Resize (&b->_mDialog, cx, cy);
 	    HDC__* dc = GetDC (null);
 	    int deviceCaps = GetDeviceCaps (dc, 88);
 	    int deviceCaps2 = GetDeviceCaps (dc, 90);
 	    ReleaseDC (null, dc);
 	    if (deviceCaps > 96) {
-		    ((StudioLineUI.FilterPresets)blz(&b->_mFilterPresets)).SetSizeGrid ((int)((double)cx / deviceCaps * 96.0), (int)((double)cy / deviceCaps2 * 96.0));
+		    ((StudioLineUI.FilterPresets)GetFilterPresets(&b->_mFilterPresets)).SetSizeGrid ((int)((double)cx / deviceCaps * 96.0), (int)((double)cy / deviceCaps2 * 96.0));
 	    }
 	    else {
-		    ((StudioLineUI.FilterPresets)blz(&b->_mFilterPresets)).SetSizeGrid (cx, cy);
+		    ((StudioLineUI.FilterPresets)GetFilterPresets(&b->_mFilterPresets)).SetSizeGrid (cx, cy);
         }
 
     }
 
-    [SecuritySafeCritical]
-    internal static StudioLineUI.FilterPresets blz(FilterPresetsRoot* b) {
-        System.IntPtr value = new System.IntPtr(b->h);
-        System.Runtime.InteropServices.GCHandle gchandle = (System.Runtime.InteropServices.GCHandle)value;
-        return (StudioLineUI.FilterPresets)gchandle.Target;
-    }
-
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static FilterPresetsRoot* bma(FilterPresetsRoot* b, StudioLineUI.FilterPresets t) {
+    internal static FilterPresetsRoot* SetFilterPresets(FilterPresetsRoot* b, StudioLineUI.FilterPresets t) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = t;
@@ -621,7 +614,7 @@ internal unsafe partial class Module1 {
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void bmb(FilterPresetsRoot* b) {
+    internal static void Destruct(FilterPresetsRoot* b) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Free();
@@ -630,22 +623,22 @@ internal unsafe partial class Module1 {
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static FilterPresetsRoot* bmc(FilterPresetsRoot* b) {
+    internal static FilterPresetsRoot* Construct(FilterPresetsRoot* b) {
         System.IntPtr value = (IntPtr)GCHandle.Alloc(null);
         b->h = (int)value.ToPointer();
         return b;
     }
 
-    internal static ZipArchiveM* bmk(ZipArchiveM* b) {
+    internal static ZipArchiveM* Construct(ZipArchiveM* b) {
         *(int*)b = 0;
         return b;
     }
 
-    internal static void bml(ZipArchiveM* b) {
-        bmn(b);
+    internal static void Destruct(ZipArchiveM* b) {
+        Close(b);
     }
 
-    internal static void bmn(ZipArchiveM* b) {
+    internal static void Close(ZipArchiveM* b) {
         void* p = (void*)(*(int*)b);
         if (p != null) {
             IntPtr value = new IntPtr(p);
@@ -666,17 +659,17 @@ internal unsafe partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bmo(ZipArchiveM* b) {
+    internal static bool IsClosed(ZipArchiveM* b) {
         return (byte)((ZipArchiveM*)(*(void**)b) == null ? 1 : 0) != 0;
     }
 
-    internal static MCEmailTransfer* bnc(MCEmailTransfer* b) {
+    internal static MCEmailTransfer* Construct(MCEmailTransfer* b) {
         return b;
     }
 
-    internal static void bnd(MCEmailTransfer* b) {}
+    internal static void Destruct(MCEmailTransfer* b) {}
     
-    internal static int boh(CSLMessageBoxWithCallbackData* pCallbackData) {
+    internal static int CloseMessageBoxIfIdle(CSLMessageBoxWithCallbackData* pCallbackData) {
 	    int num = s_nThreadsCreatingImages + s_nThreadsUploading;
 	    if (pCallbackData != null && num < 1) {
             pCallbackData->_mbActivateRequestCloseMessageBoxIfOpen = 1;
@@ -686,11 +679,11 @@ internal unsafe partial class Module1 {
         return num;
     }
 
-    internal static void boi(std._List_val* b) {
-	    ayf (b->_Myhead, 1, 12);
+    internal static void FreeHeadNode(std._List_val* b) {
+	    Deallocate (b->_Myhead, 1, 12);
     }
 
-    internal static void bov(CList<int>* b) {
+    internal static void RemoveAll(CList<int>* b) {
 	    CList<int>.CNode* i;
 	    for (i = b->_Myhead; i != null; i = i->_Next)
 	    {
@@ -700,13 +693,13 @@ internal unsafe partial class Module1 {
 	    b->_Mytail = null;
 	    b->_Mysize = 0;
 	    b->_Pfree = null;
-	    bua (b->_Pfirstblock);
+	    FreeDataChain (b->_Pfirstblock);
 	    b->_Pfirstblock = null;
     }
 
-    internal static void box(CList<ATL.CString>* b) {
+    internal static void RemoveAll(CList<ATL.CString>* b) {
 	    CList<ATL.CString>.CNode* i;
-	    for (i = b->_Myhead; i != null; bva (&i->_Myval), i = i->_Next)
+	    for (i = b->_Myhead; i != null; Destruct (&i->_Myval), i = i->_Next)
 	    {
 	    }
 
@@ -714,31 +707,17 @@ internal unsafe partial class Module1 {
 	    b->_Mytail = null;
 	    b->_Mysize = 0;
 	    b->_Pfree = null;
-	    bua (b->_Pfirstblock);
+	    FreeDataChain (b->_Pfirstblock);
 	    b->_Pfirstblock = null;
     }
 
-    internal static NewObjectTree* bpb(NewObjectTree* b) {
+    internal static NewObjectTree* Construct(NewObjectTree* b) {
         return b;
     }
 
-    internal static void bpc(NewObjectTree* b) {}
+    internal static void Destruct(NewObjectTree* b) {}
 
-    internal static void bpf(CList<int>* b) {
-	    CList<int>.CNode* i;
-	    for (i = b->_Myhead; i != null; i = i->_Next)
-	    {
-	    }
-
-	    b->_Myhead = null;
-	    b->_Mytail = null;
-	    b->_Mysize = 0;
-	    b->_Pfree = null;
-	    bua (b->_Pfirstblock);
-	    b->_Pfirstblock = null;
-    }
-
-    internal static int bph(CListCtrl* b, __POSITION** pos) {
+    internal static int GetNextSelectedItem(CListCtrl* b, __POSITION** pos) {
         uint num = (uint)((int)(*(int*)pos) - 1);
         HWND__* hwnd = b->_mhWnd;
         *(int*)pos = (int)(SendMessageA(hwnd, 4108U, num, 2) + 1);
@@ -784,15 +763,15 @@ internal unsafe partial class Module1 {
         *pResult = 0;
     }
 
-    internal static WindowsVersion.WinVersion bqk(WindowsVersion* b) {
+    internal static WindowsVersion.WinVersion GetPlatform(WindowsVersion* b) {
         return (WindowsVersion.WinVersion)b->_mePlatform;
     }
 
-    internal static void bqq() {
+    internal static void CollectGarbage() {
         GC.Collect();
     }
 
-    internal static void bqr(ATL.CComBSTR* b, char* src) {
+    internal static void Attach(ATL.CComBSTR* b, char* src) {
 	    uint bstr = (uint)b->m_str;
 	    if (bstr == (uint)src) {
 		    return;

@@ -6,11 +6,11 @@ using System.Windows.Interop;
 internal unsafe partial class Module1 {
     internal static event EventHandler<SLDBCommandArgs> DBEvent;
 
-    internal static void bho(SLDBCommandArgs cmdArgs) {
+    internal static void RaiseDBEvent(SLDBCommandArgs cmdArgs) {
         DBEvent?.Invoke(null, cmdArgs);
     }
 
-    internal static void bly(SLWpfFilterPresetsHost* b, CWnd* pWnd) {
+    internal static void Create(SLWpfFilterPresetsHost* b, CWnd* pWnd) {
         int hWndDialog = (int)pWnd->_mhWnd;
         var source = new HwndSource(new HwndSourceParameters("FilterPresets") { ParentWindow = new IntPtr(hWndDialog), WindowStyle = 0x50000000 });
         source.AddHook(ChildHwndSourceHook);
@@ -20,7 +20,7 @@ internal unsafe partial class Module1 {
         source.RootVisual = grid;
         b->_mDialog._mhWndSource = (int)source.Handle;
         b->_mDialog._mhWndParent = hWndDialog;
-        axk(axm(&b->_mDialog._mGrid), grid);
-        bma(bmc(&b->_mFilterPresets), filterPresets);
+        SetGrid(Construct(&b->_mDialog._mGrid), grid);
+        SetFilterPresets(Construct(&b->_mFilterPresets), filterPresets);
     }
 }

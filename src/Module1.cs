@@ -12,54 +12,54 @@ using System.Windows.Interop;
 
 unsafe partial class Module1
 {
-	internal static HmString* avr(HmString* b, ATL.CString *stringSrc)
+	internal static HmString* Construct(HmString* b, ATL.CString *stringSrc)
 	{
 		var emptyString = HmGetEmptyString();
 		*(int*)b = *(int*)emptyString;
-		avs(b, bux((ATL.CSimpleStringT*)stringSrc));
+		Assign(b, GetString((ATL.CSimpleStringT*)stringSrc));
 		return b;
 	}
 
-	internal static HmString* avs(HmString* b, ATL.CString* stringSrc)
+	internal static HmString* Assign(HmString* b, ATL.CString* stringSrc)
 	{
-		avs(b, bux((ATL.CSimpleStringT*)stringSrc));
+		Assign(b, GetString((ATL.CSimpleStringT*)stringSrc));
 		return b;
 	}
 
-	internal static void avz(SLWPFWatermarkDlgHost* b, bool bNew)
+	internal static void SetNew(SLWPFWatermarkDlgHost* b, bool bNew)
 	{
 		*(bool*)((byte*)b + 36) = bNew;
 	}
 
-	internal static void awd(SLWPFWatermarkDlgHost* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
+	internal static void SetXMLConfig(SLWPFWatermarkDlgHost* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
 	{
-		var container = (CContainer*)awc(b);
+		var container = (CContainer*)GetContainer(b);
 		if (container != null)
 		{
-			bus(container, szXMLConfigStream, strXMLDir, bDefaultEmpty);
+			SetXMLConfig(container, szXMLConfigStream, strXMLDir, bDefaultEmpty);
 		}
 	}
 
-	internal static CRuntimeClass* awp()
+	internal static CRuntimeClass* GetWatermarkDlgBaseClass()
 	{
-		return buj();
+		return GetDialogClass();
 	}
 
-	internal static void awu(SLWatermarkDlg* b, CDataExchange* pDX)
+	internal static void DoDataExchange(SLWatermarkDlg* b, CDataExchange* pDX)
 	{
 	}
 
-	internal static AFX_MSGMAP* awv(SLWatermarkDlg* b)
+	internal static AFX_MSGMAP* GetMessageMap(SLWatermarkDlg* b)
 	{
-		return aww();
+		return GetDialogMessageMap();
 	}
 
-	internal static void axa(SLWatermarkDlg* b, bool bCancel, bool bNotifyParent)
+	internal static void CloseDialog(SLWatermarkDlg* b, bool bCancel, bool bNotifyParent)
 	{
-		var parentWnd = bvd(GetParent(*(int*)((byte*)b - 136)));
+		var parentWnd = FromHandle(GetParent(*(int*)((byte*)b - 136)));
 		if (bNotifyParent && parentWnd != null && *(int*)((byte*)parentWnd + 32) != 0)
 		{
-			if (awc((SLWPFWatermarkDlgHost*)b) != null)
+			if (GetContainer((SLWPFWatermarkDlgHost*)b) != null)
 			{
 				SendMessageA(*(int*)((byte*)parentWnd + 32), 1032u, 0u, 0);
 			}
@@ -69,33 +69,26 @@ unsafe partial class Module1
 
 		if (bCancel)
 		{
-			buf((CDialog*)((byte*)b - 168));
+			OnCancel((CDialog*)((byte*)b - 168));
 		}
 		else
 		{
-			bue((CDialog*)((byte*)b - 168));
+			OnOK((CDialog*)((byte*)b - 168));
 		}
 
 		*(sbyte*)((byte*)b + 44) = 1;
 	}
 
-	internal static void axc(SLWatermarkDlg* b, int cx, int cy)
+	internal static void OnSize(SLWatermarkDlg* b, int cx, int cy)
 	{
-		if (axj((SLWPFDlgHostGridRoot*)((byte*)b + 180)) is not null)
+		if (GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 180)) is not null)
 		{
-			aya((SLWPFDlgHost*)((byte*)b + 168), cx, cy);
+			Resize((SLWPFDlgHost*)((byte*)b + 168), cx, cy);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal static WaterMark axe(WaterMarkRoot* b)
-	{
-		IntPtr intPtr = new IntPtr(*(int*)b);
-		return (WaterMark)((GCHandle)intPtr).Target;
-	}
-
-	[SecuritySafeCritical]
-	internal static WaterMark axf(WaterMarkRoot* b)
+	internal static WaterMark GetWaterMark(WaterMarkRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (WaterMark)((GCHandle)intPtr).Target;
@@ -103,7 +96,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static WaterMarkRoot* axg(WaterMarkRoot* b, WaterMark t)
+	internal static WaterMarkRoot* SetWaterMark(WaterMarkRoot* b, WaterMark t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -113,7 +106,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axh(WaterMarkRoot* b)
+	internal static void Destruct(WaterMarkRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -122,7 +115,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static WaterMarkRoot* axi(WaterMarkRoot* b)
+	internal static WaterMarkRoot* Construct(WaterMarkRoot* b)
 	{
 		IntPtr value = (IntPtr)GCHandle.Alloc(null);
 		*(int*)b = (int)value.ToPointer();
@@ -130,7 +123,7 @@ unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static SLWPFDlgHostGrid axj(SLWPFDlgHostGridRoot* b)
+	internal static SLWPFDlgHostGrid GetGrid(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
@@ -138,7 +131,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static SLWPFDlgHostGridRoot* axk(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGrid t)
+	internal static SLWPFDlgHostGridRoot* SetGrid(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGrid t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -148,7 +141,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axl(SLWPFDlgHostGridRoot* b)
+	internal static void Destruct(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -156,7 +149,7 @@ unsafe partial class Module1
 	}
 
 	[SpecialName]
-	internal static SLWPFDlgHostGridRoot* axm(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGridRoot* r)
+	internal static SLWPFDlgHostGridRoot* Construct(SLWPFDlgHostGridRoot* b, SLWPFDlgHostGridRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -167,7 +160,7 @@ unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void axn(SLActionRoot* b)
+	internal static void Destruct(SLActionRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		((GCHandle)intPtr).Free();
@@ -175,7 +168,7 @@ unsafe partial class Module1
 	}
 
 	[SpecialName]
-	internal static SLActionRoot* axo(SLActionRoot* b, SLActionRoot* r)
+	internal static SLActionRoot* Construct(SLActionRoot* b, SLActionRoot* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -184,21 +177,21 @@ unsafe partial class Module1
 		return b;
 	}
 
-	internal static void axt(CStringList* b)
+	internal static void RemoveAll(CStringList* b)
 	{
 		var node = *(CStringList.CNode**)((byte*)b + 4);
 		CStringList.CNode* next;
 		for (; node != null; node = next)
 		{
 			next = *(CStringList.CNode**)node;
-			bva((ATL.CString*)((byte*)node + 8));
+			Destruct((ATL.CString*)((byte*)node + 8));
 		}
 
 		*(int*)((byte*)b + 12) = 0;
 		*(int*)((byte*)b + 16) = 0;
 		*(int*)((byte*)b + 8) = 0;
 		*(int*)((byte*)b + 4) = 0;
-		bua(*(int*)((byte*)b + 20));
+		FreeDataChain(*(int*)((byte*)b + 20));
 		*(int*)((byte*)b + 20) = 0;
 	}
 
@@ -207,11 +200,11 @@ unsafe partial class Module1
 		return DeleteFileA(lpFileName);
 	}
 
-	internal static void axw(CObject* b)
+	internal static void Destruct(CObject* b)
 	{
 	}
 
-	internal static void axx(void* p)
+	internal static void DeleteCObject(void* p)
 	{
 		delete(p);
 	}
@@ -227,32 +220,25 @@ unsafe partial class Module1
 		return new IntPtr(140);
 	}
 
-	internal static void aya(SLWPFDlgHost* b, int nWidth, int nHeight)
+	internal static void Resize(SLWPFDlgHost* b, int nWidth, int nHeight)
 	{
-		if (axj((SLWPFDlgHostGridRoot*)((byte*)b + 12)) is not null)
+		if (GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)) is not null)
 		{
-			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 16)) + 32));
-			IsWindowVisible(*(int*)((byte*)bvd(*(int*)((byte*)b + 8)) + 32));
+			IsWindowVisible(*(int*)((byte*)FromHandle(*(int*)((byte*)b + 16)) + 32));
+			IsWindowVisible(*(int*)((byte*)FromHandle(*(int*)((byte*)b + 8)) + 32));
 			var hdc = GetDC(0);
 			int dpiX = GetDeviceCaps(hdc, 88);
 			var dpiY = GetDeviceCaps(hdc, 90);
 			ReleaseDC(0, hdc);
-			ayb((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
-			ayb((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
+			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
+			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
 			MoveWindow(*(int*)((byte*)b + 8), 0, 0, nWidth, nHeight, 0);
 		}
 	}
 
-	[SecuritySafeCritical]
-	internal static SLWPFDlgHostGrid ayb(SLWPFDlgHostGridRoot* b)
-	{
-		IntPtr intPtr = new IntPtr(*(int*)b);
-		return (SLWPFDlgHostGrid)((GCHandle)intPtr).Target;
-	}
-
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static SLWPFDlgHostGridRoot* axm(SLWPFDlgHostGridRoot* b)
+	internal static SLWPFDlgHostGridRoot* Construct(SLWPFDlgHostGridRoot* b)
 	{
 		IntPtr value = (IntPtr)GCHandle.Alloc(null);
 		*(int*)b = (int)value.ToPointer();
@@ -260,20 +246,13 @@ unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static SLAction ayc(SLActionRoot* b)
+	internal static SLAction GetAction(SLActionRoot* b)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)b);
 		return (SLAction)((GCHandle)intPtr).Target;
 	}
 
-	[SecuritySafeCritical]
-	internal static SLAction ayd(SLActionRoot* b)
-	{
-		IntPtr intPtr = new IntPtr(*(int*)b);
-		return (SLAction)((GCHandle)intPtr).Target;
-	}
-
-	internal static void* aye(uint _Count, uint _Sz, bool _Try_aligned_allocation)
+	internal static void* Allocate(uint _Count, uint _Sz, bool _Try_aligned_allocation)
 	{
 		if (_Count == 0)
 		{
@@ -282,7 +261,7 @@ unsafe partial class Module1
 
 		if (uint.MaxValue / _Sz < _Count)
 		{
-			bvy();
+			_Throw_bad_array_new_length();
 		}
 
 		void* result;
@@ -292,7 +271,7 @@ unsafe partial class Module1
 			uint num2 = num + 35;
 			if (num2 <= num)
 			{
-				bvy();
+				_Throw_bad_array_new_length();
 			}
 
 			uint num3 = (uint)@new(num2);
@@ -316,7 +295,7 @@ unsafe partial class Module1
 		return result;
 	}
 
-	internal static void ayf(void* _Ptr, uint _Count, uint _Sz)
+	internal static void Deallocate(void* _Ptr, uint _Count, uint _Sz)
 	{
 		if (_Count > uint.MaxValue / _Sz)
 		{
@@ -353,17 +332,17 @@ unsafe partial class Module1
 		delete(_Ptr);
 	}
 
-	internal static void ayg(_bstr_t* b)
+	internal static void Free(_bstr_t* b)
 	{
 		var num = (uint)(*(int*)b);
 		if (num != 0)
 		{
-			ayh(num);
+			ReleaseData(num);
 			*(int*)b = 0;
 		}
 	}
 
-	internal static void ayi(_bstr_t.Data_t* b)
+	internal static void Free(_bstr_t.Data_t* b)
 	{
 		var num = (uint)(*(int*)b);
 		if (num != 0)
@@ -375,21 +354,21 @@ unsafe partial class Module1
 		num = (uint)(*(int*)((byte*)b + 4));
 		if (num != 0)
 		{
-			bve(num);
+			DeleteArray(num);
 			*(int*)((byte*)b + 4) = 0;
 		}
 	}
 
-	internal static void ayj(CameraICCProfileDB* b)
+	internal static void Destruct(CameraICCProfileDB* b)
 	{
-		bvr((GlobalsDB*)b);
+		Destruct((GlobalsDB*)b);
 	}
 
 	internal static void delete(void* _0, void* _1)
 	{
 	}
 
-	internal static void ayl(int hr)
+	internal static void ThrowError(int hr)
 	{
 		if (hr == -2147024882)
 		{
@@ -399,17 +378,17 @@ unsafe partial class Module1
 		AfxThrowOleException(hr);
 	}
 
-	internal static void ayo(ATL.CComBSTR* b)
+	internal static void Destruct(ATL.CComBSTR* b)
 	{
 		SysFreeString(*(int*)b);
 	}
 
-	internal static void azx()
+	internal static void RegisterCameraICCProfileDBCleanup()
 	{
-		_atexit_m(&azy);
+		_atexit_m(&DestructCameraICCProfileDB);
 	}
 
-	internal static void bab(CExrResDlgDummy* b, sbyte* pszSection, sbyte* pszEntry, bool bForceHideWindow)
+	internal static void LoadWindowPlacement(CExrResDlgDummy* b, sbyte* pszSection, sbyte* pszEntry, bool bForceHideWindow)
 	{
 	}
 
@@ -554,7 +533,7 @@ unsafe partial class Module1
 		return false;
 	}
 
-	internal static CManaged* bao(CManaged* b)
+	internal static CManaged* Construct(CManaged* b)
 	{
 		return b;
 	}
@@ -570,20 +549,20 @@ unsafe partial class Module1
 		Marshal.FreeHGlobal(intPtr2);
 	}
 
-	internal static void baq(ATL.CString* strValue)
+	internal static void GetSearchString(ATL.CString* strValue)
 	{
 		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(WPFPageHost.hostedPage.mc.SearchString);
-		buz(strValue, ptr);
+		Assign(strValue, ptr);
 		var intPtr = new IntPtr(ptr);
 		Marshal.FreeHGlobal(intPtr);
 	}
 
-	internal static void bar()
+	internal static void ClearSearchString()
 	{
 		WPFPageHost.hostedPage.mc.ClearSearchString();
 	}
 
-	internal static void bat(CManaged* b, int nWidth, int nHeight)
+	internal static void Resize(CManaged* b, int nWidth, int nHeight)
 	{
 		var dC = GetDC(0);
 		var deviceCaps = GetDeviceCaps(dC, 88);
@@ -600,38 +579,38 @@ unsafe partial class Module1
 		UpdateWindow(*(int*)b);
 	}
 
-	internal static void bau(HWND__* hWnd)
+	internal static void SetAlbumTree(HWND__* hWnd)
 	{
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.AlbumTree = intPtr;
 	}
 
-	internal static void bav(HWND__* hWnd)
+	internal static void SetThumbsView(HWND__* hWnd)
 	{
 		GetParent(hWnd);
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.ThumbsView = intPtr;
 	}
 
-	internal static void baw(HWND__* hWnd)
+	internal static void SetMetaView(HWND__* hWnd)
 	{
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.MetaView = intPtr;
 	}
 
-	internal static void bax(HWND__* hWnd)
+	internal static void SetGeoViewDialogWnd(HWND__* hWnd)
 	{
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.GeoViewDialogWnd = intPtr;
 	}
 
-	internal static void bay(HWND__* hWnd)
+	internal static void SetTagsView(HWND__* hWnd)
 	{
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.TagsView = intPtr;
 	}
 
-	internal static void baz(HWND__* hWnd, HWND__* hWndRight)
+	internal static void SetFilterWindows(HWND__* hWnd, HWND__* hWndRight)
 	{
 		var intPtr = new IntPtr(hWnd);
 		WPFPageHost.hostedPage.mc.FilterWindow = intPtr;
@@ -639,7 +618,7 @@ unsafe partial class Module1
 		WPFPageHost.hostedPage.mc.FilterWindowRight = intPtr2;
 	}
 
-	internal static void bba(HWND__* hWnd)
+	internal static void SetTimeLineTree(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.TimeLineTree == new IntPtr(0))
 		{
@@ -648,7 +627,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbb(HWND__* hWnd)
+	internal static void SetFilterView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.FilterView == new IntPtr(0))
 		{
@@ -657,7 +636,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbc(HWND__* hWnd)
+	internal static void SetWebView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.WebView == new IntPtr(0))
 		{
@@ -666,7 +645,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbd(HWND__* hWnd)
+	internal static void SetWebLayoutView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.WebLayoutView == new IntPtr(0))
 		{
@@ -675,7 +654,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbe(HWND__* hWnd)
+	internal static void SetCollagenView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.CollagenView == new IntPtr(0))
 		{
@@ -684,7 +663,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbf(HWND__* hWnd)
+	internal static void SetFilteredIAView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.FilteredIAView == new IntPtr(0))
 		{
@@ -693,7 +672,7 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbg(HWND__* hWnd)
+	internal static void SetObjectTreeView(HWND__* hWnd)
 	{
 		if (WPFPageHost.hostedPage.mc.ObjectTreeView == new IntPtr(0))
 		{
@@ -702,64 +681,64 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbh(int nStars)
+	internal static void SetImageRating(int nStars)
 	{
 		WPFPageHost.hostedPage.mc.ImageRating = nStars;
 	}
 
-	internal static void bbi(int nValue)
+	internal static void SetCurrentThumbSize(int nValue)
 	{
 		WPFPageHost.hostedPage.mc.CurrentThumbSize = nValue;
 	}
 
-	internal static void bbj()
+	internal static void CheckNewSelection()
 	{
 		WPFPageHost.hostedPage.mc.CheckNewSelection();
 	}
 
-	internal static void bbk()
+	internal static void OnClearDisplay()
 	{
 		WPFPageHost.hostedPage.mc.OnClearDisplay();
 	}
 
-	internal static void bbl()
+	internal static void OnRefreshDisplay()
 	{
 		WPFPageHost.hostedPage.mc.OnRefreshDisplay();
     }
 
-	internal static void bbm()
+	internal static void OnSelectionChanged()
 	{
 		WPFPageHost.hostedPage.mc.OnSelectionChanged();
     }
 
-	internal static void bbn()
+	internal static void StartIndexing()
 	{
 		WPFPageHost.hostedPage.mc.StartIndexing();
 	}
 
-	internal static void bbo(sbyte* szDBFilePath, sbyte* szSQLDBName)
+	internal static void SetConnectionString(sbyte* szDBFilePath, sbyte* szSQLDBName)
 	{
-		bbu(szDBFilePath);
+		SetImgDBPath(szDBFilePath);
 		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
 		WPFPageHost.hostedPage.mc.ConnectionString = text;
 	}
 
-	internal static void bbp(sbyte* szDBFilePath, sbyte* szSQLDBName, sbyte* szParsedImgVarsTableName)
+	internal static void SetImgVarsConnectionString(sbyte* szDBFilePath, sbyte* szSQLDBName, sbyte* szParsedImgVarsTableName)
 	{
-		bbv(szDBFilePath);
+		SetImgVarsDBPath(szDBFilePath);
 		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
 		WPFPageHost.hostedPage.mc.ImgVarsConnectionString = text;
 		var text2 = new string(szParsedImgVarsTableName);
 		WPFPageHost.hostedPage.mc.ImgVarsParsedTableName = text2;
 	}
 
-	internal static void bbq(sbyte* Directory)
+	internal static void SetDataPath(sbyte* Directory)
 	{
 		var text = new string(Directory);
 		WPFPageHost.hostedPage.mc.DataPath = text;
 	}
 
-	internal static void bbr(sbyte* Product, sbyte* Version)
+	internal static void SetProduct(sbyte* Product, sbyte* Version)
 	{
 		var text = new string(Product);
 		var text2 = new string(Version);
@@ -772,7 +751,7 @@ unsafe partial class Module1
 		WPFPageHost.hostedPage.mc.SetKeys(text, nDemoYear, nDemoMonth, nDemoDay);
 	}
 
-	internal static void bbt()
+	internal static void StudioLineClosing()
 	{
 		if (WPFPageHost.s_bHostedPageInitialized)
 		{
@@ -780,97 +759,97 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bbu(sbyte* DataBase)
+	internal static void SetImgDBPath(sbyte* DataBase)
 	{
 		var text = new string(DataBase);
 		WPFPageHost.hostedPage.mc.ImgDBPath = text;
 	}
 
-	internal static void bbv(sbyte* DataBase)
+	internal static void SetImgVarsDBPath(sbyte* DataBase)
 	{
 		var text = new string(DataBase);
 		WPFPageHost.hostedPage.mc.ImgVarsDBPath = text;
 	}
 
-	internal static void bbw(sbyte* szFonts)
+	internal static void SetInstalledFontNames(sbyte* szFonts)
 	{
 		var text = new string(szFonts);
 		WPFPageHost.hostedPage.mc.InstalledFontNames = text;
 	}
 
-	internal static void bbx(sbyte* DirsXML)
+	internal static void SetMostRecentDirs(sbyte* DirsXML)
 	{
 		var text = new string(DirsXML);
 		WPFPageHost.hostedPage.mc.MostRecentDirs = text;
 	}
 
-	internal static void bby(sbyte* PagesXML)
+	internal static void SetMostRecentPages(sbyte* PagesXML)
 	{
 		var text = new string(PagesXML);
 		WPFPageHost.hostedPage.mc.MostRecentPages = text;
 	}
 
-	internal static void bbz()
+	internal static void RebuildIndex()
 	{
 		WPFPageHost.hostedPage.mc.RebuildIndex();
 	}
-	internal static void bcc(sbyte* strPage, bool bHasLocalLayout, bool bShowLayoutTemplate)
+	internal static void SetCurrentPageInfo(sbyte* strPage, bool bHasLocalLayout, bool bShowLayoutTemplate)
 	{
 		var text = new string(strPage);
 		WPFPageHost.hostedPage.mc.UI_SetCurrentPageInfo(text, bHasLocalLayout, bShowLayoutTemplate);
 	}
 
-	internal static void bcd(int nAlignH, int nAlignV)
+	internal static void SetPageAlignment(int nAlignH, int nAlignV)
 	{
 		WPFPageHost.hostedPage.mc.SetPageAlignment(nAlignH, nAlignV);
 	}
 
-	internal static void bce(bool bIsRollover)
+	internal static void SetPageRolloverMode(bool bIsRollover)
 	{
 		WPFPageHost.hostedPage.mc.PageRolloverMode = bIsRollover;
 	}
 
-	internal static void bcf(int nCommand)
+	internal static void ResetMouseInMenu(int nCommand)
 	{
 		WPFPageHost.hostedPage.mc.bMouseInMenu = false;
 	}
 
-	internal static void bcg(int nCommand)
+	internal static void SetMenuClosed(int nCommand)
 	{
 		WPFPageHost.hostedPage.mc.MenuClosed = true;
 	}
 
-	internal static void bch()
+	internal static void HideFilterView()
 	{
 		WPFPageHost.hostedPage.mc.FilterViewVisible = false;
 	}
 
-	internal static void bci()
+	internal static void OpenGeoExplorer()
 	{
 		WPFPageHost.hostedPage.mc.OpenGeoExplorer();
 	}
 
-	internal static void bcj(int nMode, int nScreenLayout)
+	internal static void UpdateDetailViewMode(int nMode, int nScreenLayout)
 	{
 		WPFPageHost.hostedPage.mc.UpdateDetailViewMode(nMode, nScreenLayout);
 	}
 
-	internal static void bck(sbyte* szBaseDir, bool bOperatorAND)
+	internal static void UpdateKeywordPane(sbyte* szBaseDir, bool bOperatorAND)
 	{
 		WPFPageHost.hostedPage.mc.UpdateKeywordPane(new string(szBaseDir), bOperatorAND);
 	}
 
-	internal static void bcl(sbyte* szTitle)
+	internal static void UpdateKeywordListTitle(sbyte* szTitle)
 	{
 		WPFPageHost.hostedPage.mc.UpdateKeywordListTitle(new string(szTitle));
 	}
 
-	internal static void bcm(sbyte* szSearchText)
+	internal static void UpdateKeywordFilter(sbyte* szSearchText)
 	{
 		WPFPageHost.hostedPage.mc.UpdateKeywordFilter(new string(szSearchText));
 	}
 
-	internal static void bcp(uint Effect)
+	internal static void SetDragDropEffects(uint Effect)
 	{
 		if (Effect > 2u)
 		{
@@ -905,43 +884,43 @@ unsafe partial class Module1
 		WPFPageHost.hostedPage.mc.lastDnDArgs.Effects = DragDropEffects.All;
     }
 
-	internal static void bcq(sbyte* Element, sbyte* Tip)
+	internal static void SetElementToolTip(sbyte* Element, sbyte* Tip)
 	{
 		WPFPageHost.hostedPage.mc.SetElementToolTip(new string(Element), new string(Tip));
 	}
 
-	internal static void bcr(sbyte* Element, bool bEnable)
+	internal static void EnableElement(sbyte* Element, bool bEnable)
 	{
 		WPFPageHost.hostedPage.mc.EnableElement(new string(Element), bEnable);
     }
 
-	internal static void bct(int Mode)
+	internal static void SetImageArchiveFlatMode(int Mode)
 	{
 		var b = (byte)((Mode != 0) ? 1 : 0);
 		WPFPageHost.hostedPage.mc.ImageArciveFlatMode = (b != 0);
 	}
 
-	internal static void bcu()
+	internal static void OpenWelcomeDemoDialog()
 	{
 		WPFPageHost.hostedPage.mc.OpenWelcomeDemoDialog();
 	}
 
-	internal static void bcw()
+	internal static void CloseWelcomeDialog()
 	{
 		WPFPageHost.hostedPage.mc.CloseWelcomeDialog();
 	}
 
-	internal static void bcx()
+	internal static void OpenAboutDialog()
 	{
 		WPFPageHost.hostedPage.mc.OpenAboutDialog();
 	}
 
-	internal static void bcy(sbyte* strFolderName)
+	internal static void SetDescriptorsDlgName(sbyte* strFolderName)
 	{
 		WPFPageHost.hostedPage.mc.DescriptorsDlgName(new string(strFolderName));
 	}
 
-	internal static void bcz(sbyte* szURL, bool bOpenLocal, bool bOpenWWW)
+	internal static void SetProfileWebAddress(sbyte* szURL, bool bOpenLocal, bool bOpenWWW)
 	{
 		var text = new string(szURL);
 		WPFPageHost.hostedPage.mc.ProfileWebAddress = text;

@@ -38,9 +38,9 @@ public class WPFPage : Grid
 }
 
 internal unsafe partial class Module1 {
-    internal static bool vr;
+    internal static bool s_bPageModified;
 
-    internal static int bas(CManaged* b, HWND__* hWndParent) {
+    internal static int CreateHostedPage(CManaged* b, HWND__* hWndParent) {
         var source = new HwndSource(new HwndSourceParameters("StudioLine") { ParentWindow = new IntPtr(hWndParent), WindowStyle = 0x50000000 });
         WPFPageHost.hostedPage = new WPFPage();
         WPFPageHost.hostedPage.ButtonClicked += WPFButtonClicked;

@@ -13,7 +13,7 @@ unsafe partial class Module1
 	static AFX_MSGMAP* s_pDialogMap, s_pSLDialogMap;
 	static HmString* s_pEmptyString;
 
-	internal static CWnd* bvd(int hWnd)
+	internal static CWnd* FromHandle(int hWnd)
 	{
 		if (hWnd == 0)
 		{
@@ -38,13 +38,13 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bue(CDialog* b) => EndDialog(b, 1);
+	internal static void OnOK(CDialog* b) => EndDialog(b, 1);
 
-	internal static void buf(CDialog* b) => EndDialog(b, 2);
+	internal static void OnCancel(CDialog* b) => EndDialog(b, 2);
 
-	internal static void cda(CSLDialog* b) => bue((CDialog*)b);
+	internal static void cda(CSLDialog* b) => OnOK((CDialog*)b);
 
-	internal static void cdb(CSLDialog* b) => buf((CDialog*)b);
+	internal static void cdb(CSLDialog* b) => OnCancel((CDialog*)b);
 
 	internal static void ccy(CSLDialog* b, CDataExchange* pDX)
 	{
@@ -86,11 +86,11 @@ unsafe partial class Module1
 		return pMap;
 	}
 
-	internal static CRuntimeClass* buj() => RuntimeClass(ref s_pDialogClass, "CDialog", sizeof(CDialog));
+	internal static CRuntimeClass* GetDialogClass() => RuntimeClass(ref s_pDialogClass, "CDialog", sizeof(CDialog));
 
 	internal static CRuntimeClass* ccu() => RuntimeClass(ref s_pSLDialogClass, "CSLDialog", sizeof(CSLDialog));
 
-	internal static AFX_MSGMAP* aww() => MessageMap(ref s_pDialogMap);
+	internal static AFX_MSGMAP* GetDialogMessageMap() => MessageMap(ref s_pDialogMap);
 
 	internal static AFX_MSGMAP* bpp() => MessageMap(ref s_pSLDialogMap);
 
@@ -136,40 +136,40 @@ unsafe partial class Module1
 		return s_pEmptyString;
 	}
 
-	internal static void avs(HmString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
+	internal static void Assign(HmString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
 
-	internal static sbyte* bux(ATL.CSimpleStringT* b) => (sbyte*)(b->m_pszData != 0 ? b->m_pszData : HmGetEmptyString()->m_pszData);
+	internal static sbyte* GetString(ATL.CSimpleStringT* b) => (sbyte*)(b->m_pszData != 0 ? b->m_pszData : HmGetEmptyString()->m_pszData);
 
-	internal static void buz(ATL.CString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
+	internal static void Assign(ATL.CString* b, sbyte* psz) => AssignString(&b->m_pszData, psz);
 
-	internal static void bva(ATL.CString* b) => FreeString(&b->m_pszData);
+	internal static void Destruct(ATL.CString* b) => FreeString(&b->m_pszData);
 
-	internal static char* byg(sbyte* psz) => psz != null ? SysAllocString(new string(psz)) : null;
+	internal static char* ConvertStringToBSTR(sbyte* psz) => psz != null ? SysAllocString(new string(psz)) : null;
 
-	internal static void ayh(uint pData)
+	internal static void ReleaseData(uint pData)
 	{
 		var data = (_bstr_t.Data_t*)pData;
 		if (--data->m_wReserved == 0)
 		{
-			ayi(data);
+			Free(data);
 			delete(data);
 		}
 	}
 
-	internal static void bve(uint psz) => delete((void*)psz);
+	internal static void DeleteArray(uint psz) => delete((void*)psz);
 
-	internal static std._Tree_node* bjm(std._Tree_val* b)
+	internal static std._Tree_node* BuyHeadNode(std._Tree_val* b)
 	{
-		var node = (std._Tree_node*)aye(1, (uint)sizeof(std._Tree_node), false);
+		var node = (std._Tree_node*)Allocate(1, (uint)sizeof(std._Tree_node), false);
 		node->_Left = node->_Parent = node->_Right = node;
 		node->_Color = (char)1;
 		node->_Isnil = (char)1;
 		return node;
 	}
 
-	internal static void bua(int pBlocks) => bua((void*)pBlocks);
+	internal static void FreeDataChain(int pBlocks) => FreeDataChain((void*)pBlocks);
 
-	internal static void bua(void* pBlocks)
+	internal static void FreeDataChain(void* pBlocks)
 	{
 		while (pBlocks != null)
 		{
@@ -179,5 +179,5 @@ unsafe partial class Module1
 		}
 	}
 
-	internal static void bvy() => throw new OutOfMemoryException("bad array new length");
+	internal static void _Throw_bad_array_new_length() => throw new OutOfMemoryException("bad array new length");
 }

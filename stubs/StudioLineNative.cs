@@ -28,23 +28,23 @@ unsafe partial class Module1
 		return s_pszConnectionString;
 	}
 
-	internal static CContainer* awc(SLWPFWatermarkDlgHost* b) => b->_mpContainer;
+	internal static CContainer* GetContainer(SLWPFWatermarkDlgHost* b) => b->_mpContainer;
 
-	internal static void bus(CContainer* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
+	internal static void SetXMLConfig(CContainer* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
 	{
 		SysFreeString((uint)b->_mszXMLConfigStream);
 		b->_mszXMLConfigStream = szXMLConfigStream != null ? SysAllocString(new string(szXMLConfigStream)) : null;
-		buz(&b->_mstrXMLDir, strXMLDir);
+		Assign(&b->_mstrXMLDir, strXMLDir);
 		b->_mbDefaultEmpty = bDefaultEmpty ? 1 : 0;
 	}
 
-	internal static void bvr(GlobalsDB* b) => bva(&b->_mstrConnection);
+	internal static void Destruct(GlobalsDB* b) => Destruct(&b->_mstrConnection);
 
-	internal static void azy()
+	internal static void DestructCameraICCProfileDB()
 	{
 		fixed (CameraICCProfileDB* p = &s_CameraICCProfileDB)
 		{
-			ayj(p);
+			Destruct(p);
 		}
 	}
 }

@@ -66,9 +66,9 @@ public unsafe class CommandTests
         var seen = new List<SLRoutedDBEventCommands>();
         EventHandler<SLDBCommandArgs> listener = (sender, e) => seen.Add(e.m_eEventCmd);
         Module1.DBEvent += listener;
-        Module1.bhn(null, SLDBManaged.SLDBAction.SLDBActionEditComplete);
-        Module1.bhn(null, SLDBManaged.SLDBAction.SLDBActionActivate);
-        Module1.bhn(null, (SLDBManaged.SLDBAction)7);
+        Module1.OnDBAction(null, SLDBManaged.SLDBAction.SLDBActionEditComplete);
+        Module1.OnDBAction(null, SLDBManaged.SLDBAction.SLDBActionActivate);
+        Module1.OnDBAction(null, (SLDBManaged.SLDBAction)7);
         Module1.DBEvent -= listener;
         Assert.Equal(new[] { SLRoutedDBEventCommands.DBChanged, SLRoutedDBEventCommands.DBActivated, SLRoutedDBEventCommands.Undefined }, seen.ToArray());
     }
@@ -82,14 +82,14 @@ public unsafe class CommandTests
             archive.CreateEntry("photo.jpg");
         }
 
-        var zip = Module1.bmk(New<ZipArchiveM>());
-        Assert.True(Module1.bmo(zip));
+        var zip = Module1.Construct(New<ZipArchiveM>());
+        Assert.True(Module1.IsClosed(zip));
         *(int*)zip = (int)GCHandle.ToIntPtr(GCHandle.Alloc(new HMZipFile(path)));
-        Assert.False(Module1.bmo(zip));
+        Assert.False(Module1.IsClosed(zip));
         Assert.Throws<IOException>(() => File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose());
 
-        Module1.bml(zip);
-        Assert.True(Module1.bmo(zip));
+        Module1.Destruct(zip);
+        Assert.True(Module1.IsClosed(zip));
         using (var archive = ZipFile.Open(path, ZipArchiveMode.Update))
         {
             Assert.Equal("photo.jpg", archive.Entries.Single().FullName);
@@ -104,13 +104,13 @@ public unsafe class CommandTests
         var action = new SLAction();
         var root = New<SLActionRoot>();
         root->h = (int)GCHandle.ToIntPtr(GCHandle.Alloc(action));
-        Assert.Same(action, Module1.ayc(root));
+        Assert.Same(action, Module1.GetAction(root));
 
-        var copy = Module1.axo(New<SLActionRoot>(), root);
+        var copy = Module1.Construct(New<SLActionRoot>(), root);
         Assert.NotEqual(root->h, copy->h);
-        Module1.axn(root);
+        Module1.Destruct(root);
         Assert.Equal(0, root->h);
-        Assert.Same(action, Module1.ayd(copy));
-        Module1.axn(copy);
+        Assert.Same(action, Module1.GetAction(copy));
+        Module1.Destruct(copy);
     }
 }

@@ -9,26 +9,26 @@ public unsafe class MemoryTests
     public void StringsAreCopiedAssignedAndFreed()
     {
         var source = New<ATL.CString>();
-        Module1.buz(source, A("photo.jpg"));
-        var copy = Module1.avr(New<HmString>(), source);
+        Module1.Assign(source, A("photo.jpg"));
+        var copy = Module1.Construct(New<HmString>(), source);
         Assert.Equal("photo.jpg", S(copy->m_pszData));
-        Module1.buz(source, A("album"));
-        Module1.avs(copy, source);
+        Module1.Assign(source, A("album"));
+        Module1.Assign(copy, source);
         Assert.Equal("album", S(copy->m_pszData));
 
         var bstr = New<_bstr_t>();
         var caption = A("caption");
         int blocks = Module1.s_nHeapBlocks;
-        Module1.blg(bstr, caption);
+        Module1.Construct(bstr, caption);
         Assert.Equal("caption", new string(bstr->m_Data->m_wsz));
         Assert.Equal((0, 1), (bstr->m_Data->m_RefCount, bstr->m_Data->m_wReserved));
-        Module1.ayg(bstr);
+        Module1.Free(bstr);
         Assert.Equal(0, *(int*)bstr);
         Assert.Equal(blocks, Module1.s_nHeapBlocks);
 
-        var data = Module1.blg(bstr, caption)->m_Data;
+        var data = Module1.Construct(bstr, caption)->m_Data;
         data->m_RefCount = (int)A("caption");
-        Module1.ayi(data);
+        Module1.Free(data);
         Assert.True(*(int*)data == 0 && data->m_RefCount == 0);
         Assert.Equal(blocks + 1, Module1.s_nHeapBlocks);
 
@@ -36,12 +36,12 @@ public unsafe class MemoryTests
         char* first = Module1.SysAllocString("first"), second = Module1.SysAllocString("second");
         blocks = Module1.s_nHeapBlocks;
         com->m_str = first;
-        Module1.bqr(com, first);
+        Module1.Attach(com, first);
         Assert.Equal("first", new string(com->m_str));
-        Module1.bqr(com, second);
+        Module1.Attach(com, second);
         Assert.Equal("second", new string(com->m_str));
         Assert.Equal(blocks - 1, Module1.s_nHeapBlocks);
-        Module1.ayo(com);
+        Module1.Destruct(com);
         Assert.Equal(blocks - 2, Module1.s_nHeapBlocks);
     }
 
@@ -58,64 +58,60 @@ public unsafe class MemoryTests
         CStringList.CNode* node1 = (CStringList.CNode*)(block + 8), node2 = node1 + 1;
         node1->_Next = node2;
         node2->_Prev = node1;
-        Module1.buz(&node1->_Myval, A("a"));
-        Module1.buz(&node2->_Myval, A("b"));
+        Module1.Assign(&node1->_Myval, A("a"));
+        Module1.Assign(&node2->_Myval, A("b"));
         list->_Myhead = node1;
         list->_Mytail = node2;
         list->_Mysize = 2;
         list->_Pfirstblock = (int)block;
         int blocks = Module1.s_nHeapBlocks;
-        Module1.axt(list);
+        Module1.RemoveAll(list);
         Assert.Equal(blocks - 3, Module1.s_nHeapBlocks);
         Assert.True(list->_Myhead == null && list->_Mysize == 0 && list->_Pfirstblock == 0);
 
         var pairs = New<CList<CStringPair>>();
         block = Plex(1, sizeof(CList<CStringPair>.CNode));
         var pair = (CList<CStringPair>.CNode*)(block + 8);
-        Module1.buz(&pair->_Myval.second, A("value"));
+        Module1.Assign(&pair->_Myval.second, A("value"));
         pairs->_Myhead = pairs->_Mytail = pair;
         pairs->_Pfirstblock = block;
         var strings = New<CList<ATL.CString>>();
         block = Plex(1, sizeof(CList<ATL.CString>.CNode));
         var text = (CList<ATL.CString>.CNode*)(block + 8);
-        Module1.buz(&text->_Myval, A("text"));
+        Module1.Assign(&text->_Myval, A("text"));
         strings->_Myhead = strings->_Mytail = text;
         strings->_Pfirstblock = block;
         var ints = New<CList<int>>();
         ints->_Pfirstblock = Plex(1, sizeof(CList<int>.CNode));
         ints->_Myhead = (CList<int>.CNode*)((byte*)ints->_Pfirstblock + 8);
-        var ids = New<CList<int>>();
-        ids->_Pfirstblock = Plex(1, sizeof(CList<int>.CNode));
-        ids->_Myhead = (CList<int>.CNode*)((byte*)ids->_Pfirstblock + 8);
 
         blocks = Module1.s_nHeapBlocks;
-        Module1.bjv(pairs);
-        Module1.box(strings);
-        Module1.bov(ints);
-        Module1.bpf(ids);
-        Assert.Equal(blocks - 6, Module1.s_nHeapBlocks);
-        Assert.True(pairs->_Myhead == null && strings->_Pfirstblock == null && ints->_Mytail == null && ids->_Mysize == 0);
+        Module1.RemoveAll(pairs);
+        Module1.RemoveAll(strings);
+        Module1.RemoveAll(ints);
+        Assert.Equal(blocks - 5, Module1.s_nHeapBlocks);
+        Assert.True(pairs->_Myhead == null && strings->_Pfirstblock == null && ints->_Mytail == null && ints->_Mysize == 0);
     }
 
     [Fact]
     public void TreesAndListsFreeTheirNodesAndHeads()
     {
-        var tree = Module1.bji(New<std._Tree_val>(), null);
+        var tree = Module1.Construct(New<std._Tree_val>(), null);
         var head = tree->_Myhead;
         Assert.True(head->_Isnil == 1 && head->_Left == head && head->_Right == head);
         std._Tree_node* root = New<std._Tree_node>(), left = New<std._Tree_node>();
         root->_Left = left;
         root->_Right = left->_Left = left->_Right = head;
-        Module1.buz(&root->_Myval, A("root"));
-        Module1.buz(&left->_Myval, A("left"));
+        Module1.Assign(&root->_Myval, A("root"));
+        Module1.Assign(&left->_Myval, A("left"));
 
         var list = New<std._List_val>();
         int blocks = Module1.s_nHeapBlocks;
-        Module1.bjp((std._Tree*)tree, root);
+        Module1.Erase((std._Tree*)tree, root);
         Assert.Equal(blocks - 4, Module1.s_nHeapBlocks);
-        Module1.bjg(tree);
-        list->_Myhead = Module1.aye(1, 12, false);
-        Module1.boi(list);
+        Module1.FreeHeadNode(tree);
+        list->_Myhead = Module1.Allocate(1, 12, false);
+        Module1.FreeHeadNode(list);
         Assert.Equal(blocks - 5, Module1.s_nHeapBlocks);
     }
 
@@ -123,25 +119,25 @@ public unsafe class MemoryTests
     public void LargeBlocksAreAlignedAndOversizedCountsRefused()
     {
         int blocks = Module1.s_nHeapBlocks;
-        var large = (byte*)Module1.aye(1024, 8, true);
+        var large = (byte*)Module1.Allocate(1024, 8, true);
         Assert.Equal(0, (int)large & 31);
-        var small = Module1.aye(3, 4, true);
-        Assert.True(Module1.aye(0, 4, true) == null);
+        var small = Module1.Allocate(3, 4, true);
+        Assert.True(Module1.Allocate(0, 4, true) == null);
         Assert.Equal(blocks + 2, Module1.s_nHeapBlocks);
 
-        Assert.Throws<ArgumentException>(() => Module1.ayf(large + 8, 1024, 8));
-        Module1.ayf(large, 1024, 8);
-        Module1.ayf(small, 3, 4);
+        Assert.Throws<ArgumentException>(() => Module1.Deallocate(large + 8, 1024, 8));
+        Module1.Deallocate(large, 1024, 8);
+        Module1.Deallocate(small, 3, 4);
         Assert.Equal(blocks, Module1.s_nHeapBlocks);
 
-        Assert.Throws<OutOfMemoryException>(() => { Module1.aye(0x40000000, 8, false); });
-        Assert.Throws<OutOfMemoryException>(() => { Module1.aye(0x7FFFFFF8, 1, true); });
+        Assert.Throws<OutOfMemoryException>(() => { Module1.Allocate(0x40000000, 8, false); });
+        Assert.Throws<OutOfMemoryException>(() => { Module1.Allocate(0x7FFFFFF8, 1, true); });
     }
 
     [Fact]
     public void FailedResultsBecomeMemoryOrOleExceptions()
     {
-        Assert.Throws<OutOfMemoryException>(() => Module1.ayl(unchecked((int)0x8007000E)));
-        Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.ayl(unchecked((int)0x80004005))).ErrorCode);
+        Assert.Throws<OutOfMemoryException>(() => Module1.ThrowError(unchecked((int)0x8007000E)));
+        Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.ThrowError(unchecked((int)0x80004005))).ErrorCode);
     }
 }

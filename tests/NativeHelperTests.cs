@@ -14,16 +14,16 @@ public unsafe class NativeHelperTests
         var span = New<ATL.COleDateTimeSpan>();
         start->m_dt = 3.5;
         end->m_dt = 1.25;
-        Module1.bki(start, span, end);
+        Module1.Subtract(start, span, end);
         Assert.Equal((2.25, 0), (span->m_span, span->m_status));
 
         start->m_dt = -1.25;
         end->m_dt = 0;
-        Module1.bki(start, span, end);
+        Module1.Subtract(start, span, end);
         Assert.Equal((-0.75, 0), (span->m_span, span->m_status));
 
         start->m_dt = 3615898;
-        Module1.bki(start, span, end);
+        Module1.Subtract(start, span, end);
         Assert.Equal(1, span->m_status);
     }
 
@@ -43,9 +43,9 @@ public unsafe class NativeHelperTests
     {
         var input = new GdiplusStartupInput { GdiplusVersion = 1 };
         Assert.Equal(0, GdiplusStartup(out _, ref input, IntPtr.Zero));
-        var block = Module1.bkl(64);
+        var block = Module1.GdiplusNew(64);
         Assert.True(block != null);
-        Module1.bkk(block);
+        Module1.GdiplusDelete(block);
 
         GdipCreateBitmapFromScan0(4, 4, 0, 0x26200A, IntPtr.Zero, out var target);
         GdipCreateBitmapFromScan0(1, 1, 0, 0x26200A, IntPtr.Zero, out var red);
@@ -56,24 +56,24 @@ public unsafe class NativeHelperTests
         var image = New<Gdiplus.Image>();
         image->nativeImage = (Gdiplus.GpImage*)red;
 
-        Assert.Equal(0, (int)Module1.bkp(graphics, (Gdiplus.TextRenderingHint)4));
-        Assert.Equal(0, (int)Module1.bkq(graphics, (Gdiplus.InterpolationMode)5));
-        Assert.Equal(0, (int)Module1.bkr(graphics, (Gdiplus.SmoothingMode)4));
+        Assert.Equal(0, (int)Module1.SetTextRenderingHint(graphics, (Gdiplus.TextRenderingHint)4));
+        Assert.Equal(0, (int)Module1.SetInterpolationMode(graphics, (Gdiplus.InterpolationMode)5));
+        Assert.Equal(0, (int)Module1.SetSmoothingMode(graphics, (Gdiplus.SmoothingMode)4));
         GdipGetTextRenderingHint(context, out var hint);
         GdipGetInterpolationMode(context, out var interpolation);
         GdipGetSmoothingMode(context, out var smoothing);
         Assert.Equal((4, 5, 4), (hint, interpolation, smoothing));
 
-        Assert.Equal(0, (int)Module1.bks(graphics, image, 2, 1));
+        Assert.Equal(0, (int)Module1.DrawImage(graphics, image, 2, 1));
         GdipBitmapGetPixel(target, 2, 1, out var argb);
         Assert.Equal(0xFFFF0000, argb);
 
-        var failed = Module1.bks(graphics, null, 0, 0);
+        var failed = Module1.DrawImage(graphics, null, 0, 0);
         Assert.NotEqual(0, (int)failed);
         Assert.Equal(failed, graphics->lastResult);
-        Assert.Equal(0, (int)Module1.bkr(graphics, (Gdiplus.SmoothingMode)2));
+        Assert.Equal(0, (int)Module1.SetSmoothingMode(graphics, (Gdiplus.SmoothingMode)2));
         Assert.Equal(failed, graphics->lastResult);
-        Module1.bko(graphics);
+        Module1.Destruct(graphics);
     }
 
     [Fact]
@@ -109,20 +109,20 @@ public unsafe class NativeHelperTests
         ((CDialog*)block)->_mhWnd = (HWND__*)dialog;
         var host = (SLWPFWatermarkDlgHost*)(block + 168);
 
-        Module1.avz(host, true);
+        Module1.SetNew(host, true);
         Assert.Equal(1, host->_mbNew);
-        Module1.awd(host, null, A("dir"), true);
+        Module1.SetXMLConfig(host, null, A("dir"), true);
         var container = host->_mpContainer = New<CContainer>();
         fixed (char* xml = "<watermark/>")
         {
-            Module1.awd(host, xml, A("watermarks"), true);
+            Module1.SetXMLConfig(host, xml, A("watermarks"), true);
         }
 
         Assert.Equal("<watermark/>", new string(container->_mszXMLConfigStream));
         Assert.Equal("watermarks", S(container->_mstrXMLDir.m_pszData));
         Assert.Equal(1, container->_mbDefaultEmpty);
 
-        Module1.axa((SLWatermarkDlg*)host, true, true);
+        Module1.CloseDialog((SLWatermarkDlg*)host, true, true);
         var parentWindow = Module1.s_windows[parent - 1];
         Assert.Equal(1032u, parentWindow.Sent[0].msg);
         Assert.Equal(1033u, parentWindow.Posted[0].msg);
@@ -131,7 +131,7 @@ public unsafe class NativeHelperTests
         Assert.Equal(1, host->_mbClosed);
 
         host->_mpContainer = null;
-        Module1.axa((SLWatermarkDlg*)host, false, true);
+        Module1.CloseDialog((SLWatermarkDlg*)host, false, true);
         Assert.Single(parentWindow.Sent);
         Assert.Equal(2, parentWindow.Posted.Count);
         Assert.Equal(1, ((CDialog*)block)->_mnModalResult);
@@ -158,9 +158,9 @@ public unsafe class NativeHelperTests
         Assert.True(Module1.s_windows[button - 1].Enabled);
 
         int position = 2;
-        Assert.Equal(1, Module1.bph(&licence->_mLstFilterPresets, (__POSITION**)&position));
+        Assert.Equal(1, Module1.GetNextSelectedItem(&licence->_mLstFilterPresets, (__POSITION**)&position));
         Assert.Equal(5, position);
-        Assert.Equal(4, Module1.bph(&licence->_mLstFilterPresets, (__POSITION**)&position));
+        Assert.Equal(4, Module1.GetNextSelectedItem(&licence->_mLstFilterPresets, (__POSITION**)&position));
         Assert.Equal(0, position);
     }
 
@@ -170,11 +170,11 @@ public unsafe class NativeHelperTests
         var data = New<CSLMessageBoxWithCallbackData>();
         data->_mlMessageBoxDialogResult = 6;
         Module1.s_nThreadsUploading = 1;
-        Assert.Equal(1, Module1.boh(data));
+        Assert.Equal(1, Module1.CloseMessageBoxIfIdle(data));
         Assert.Equal((0, 6), (data->_mbActivateRequestCloseMessageBoxIfOpen, data->_mlMessageBoxDialogResult));
         Module1.s_nThreadsUploading = 0;
-        Assert.Equal(0, Module1.boh(data));
+        Assert.Equal(0, Module1.CloseMessageBoxIfIdle(data));
         Assert.Equal((1, 0), (data->_mbActivateRequestCloseMessageBoxIfOpen, data->_mlMessageBoxDialogResult));
-        Assert.Equal(0, Module1.boh(null));
+        Assert.Equal(0, Module1.CloseMessageBoxIfIdle(null));
     }
 }

@@ -16,9 +16,9 @@ static unsafe class Program
     {
         var input = new GdiplusStartupInput { GdiplusVersion = 1 };
         Console.WriteLine($"GDI+ started: {GdiplusStartup(out _, ref input, IntPtr.Zero) == 0}");
-        var block = Module1.bkl(16);
+        var block = Module1.GdiplusNew(16);
         Console.WriteLine($"Block from GDI+'s heap: {block != null}");
-        Module1.bkk(block);
+        Module1.GdiplusDelete(block);
 
         var feature = new SLCommandArgs { m_EventObject = 0 };
         Console.WriteLine($"Feature 0 licensed: {Module1.bai(null, feature)}");
@@ -31,7 +31,7 @@ static unsafe class Program
         var span = (ATL.COleDateTimeSpan*)Module1.@new(sizeof(ATL.COleDateTimeSpan));
         start->m_dt = new DateTime(2026, 12, 24).ToOADate();
         end->m_dt = new DateTime(1899, 12, 1).ToOADate();
-        Module1.bki(start, span, end);
+        Module1.Subtract(start, span, end);
         Console.WriteLine($"Days from 1899-12-01 to 2026-12-24: {span->m_span} (status {span->m_status})");
 
         var ini = Path.Combine(Path.GetTempPath(), "StudioLine.ini");
@@ -42,6 +42,6 @@ static unsafe class Program
         File.Delete(ini);
 
         Module1.DBEvent += (sender, e) => Console.WriteLine($"Database event: {e.m_eEventCmd}");
-        Module1.bhn(null, SLDBManaged.SLDBAction.SLDBActionEditComplete);
+        Module1.OnDBAction(null, SLDBManaged.SLDBAction.SLDBActionEditComplete);
     }
 }
