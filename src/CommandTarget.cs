@@ -5,10 +5,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Windows.Threading;
 
 internal unsafe partial class Module1 {
     internal static void SelectMetaTab() {
@@ -342,7 +338,7 @@ internal unsafe partial class Module1 {
     internal static void Destruct(PrintManaged* b) {}
 
     internal static void OnDBAction(SLDBManaged* b, SLDBManaged.SLDBAction eAction) {
-        SLDBCommandArgs cmdArgs = new SLDBCommandArgs(SLRoutedDBEventCommands.Undefined, (object)0);
+        SLDBCommandArgs cmdArgs = new SLDBCommandArgs(SLRoutedDBEventCommands.Undefined, 0);
         switch (eAction) {
             case SLDBManaged.SLDBAction.SLDBActionEditComplete:
                 cmdArgs.m_eEventCmd = SLRoutedDBEventCommands.DBChanged;
@@ -449,7 +445,7 @@ internal unsafe partial class Module1 {
     internal static Gdiplus.Status SetTextRenderingHint(Gdiplus.Graphics* b, Gdiplus.TextRenderingHint newMode) {
 	    Gdiplus.Status status = GdipSetTextRenderingHint (b->nativeGraphics, newMode);
 	    Gdiplus.Status result;
-	    if ((uint)status != 0) {
+	    if (status != 0) {
 		    b->lastResult = status;
 		    result = status;
 	    }
@@ -463,7 +459,7 @@ internal unsafe partial class Module1 {
     internal static Gdiplus.Status SetInterpolationMode(Gdiplus.Graphics* b, Gdiplus.InterpolationMode interpolationMode) {
 	    Gdiplus.Status status = GdipSetInterpolationMode (b->nativeGraphics, interpolationMode);
 	    Gdiplus.Status result;
-	    if ((uint)status != 0) {
+	    if (status != 0) {
 		    b->lastResult = status;
 		    result = status;
 	    }
@@ -477,7 +473,7 @@ internal unsafe partial class Module1 {
     internal static Gdiplus.Status SetSmoothingMode(Gdiplus.Graphics* b, Gdiplus.SmoothingMode smoothingMode) {
 	    Gdiplus.Status status = GdipSetSmoothingMode (b->nativeGraphics, smoothingMode);
 	    Gdiplus.Status result;
-	    if ((uint)status != 0) {
+	    if (status != 0) {
 		    b->lastResult = status;
 		    result = status;
 	    }
@@ -499,7 +495,7 @@ internal unsafe partial class Module1 {
 
 	    Gdiplus.Status status = GdipDrawImageI (b->nativeGraphics, nativeImage, x, y);
 	    Gdiplus.Status result;
-	    if ((uint)status != 0) {
+	    if (status != 0) {
 		    b->lastResult = status;
 		    result = status;
 	    }
@@ -558,34 +554,31 @@ internal unsafe partial class Module1 {
     }
 
     internal static void ClearFilterPresetList(SLWpfFilterPresets* b) {
-        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-        if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-            dialogControl.ClearFilterPresetList();
+        FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
+        if (filterPresets != null) {
+            filterPresets.ClearFilterPresetList();
         }
     }
 
     internal static void SetCopyButtonPressed(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bPressed) {
-        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-        if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-            dialogControl.SetCopyButtonPressed(bPressed);
+        FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
+        if (filterPresets != null) {
+            filterPresets.SetCopyButtonPressed(bPressed);
         }
     }
 
     internal static void SetSaveButtonState(SLWpfFilterPresets* b, [MarshalAs(UnmanagedType.U1)] bool bEnabled) {
-        StudioLineUI.FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-        if ((object)filterPresets != null) {
-            StudioLineUI.FilterPresets dialogControl = GetFilterPresets(&b->_mDialog->_mFilterPresets);
-            dialogControl.SetSaveButtonState(bEnabled);
+        FilterPresets filterPresets = GetFilterPresets(&b->_mDialog->_mFilterPresets);
+        if (filterPresets != null) {
+            filterPresets.SetSaveButtonState(bEnabled);
         }
     }
 
     [SecuritySafeCritical]
-    internal static StudioLineUI.FilterPresets GetFilterPresets(FilterPresetsRoot* b) {
+    internal static FilterPresets GetFilterPresets(FilterPresetsRoot* b) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
-        return (StudioLineUI.FilterPresets)gchandle.Target;
+        return (FilterPresets)gchandle.Target;
     }
 
     internal static void Resize(SLWpfFilterPresetsHost* b, int cx, int cy) {
@@ -595,17 +588,17 @@ internal unsafe partial class Module1 {
 	    int deviceCaps2 = GetDeviceCaps (dc, 90);
 	    ReleaseDC (null, dc);
 	    if (deviceCaps > 96) {
-		    ((StudioLineUI.FilterPresets)GetFilterPresets(&b->_mFilterPresets)).SetSizeGrid ((int)((double)cx / deviceCaps * 96.0), (int)((double)cy / deviceCaps2 * 96.0));
+		    GetFilterPresets(&b->_mFilterPresets).SetSizeGrid ((int)((double)cx / deviceCaps * 96.0), (int)((double)cy / deviceCaps2 * 96.0));
 	    }
 	    else {
-		    ((StudioLineUI.FilterPresets)GetFilterPresets(&b->_mFilterPresets)).SetSizeGrid (cx, cy);
+		    GetFilterPresets(&b->_mFilterPresets).SetSizeGrid (cx, cy);
         }
 
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static FilterPresetsRoot* SetFilterPresets(FilterPresetsRoot* b, StudioLineUI.FilterPresets t) {
+    internal static FilterPresetsRoot* SetFilterPresets(FilterPresetsRoot* b, FilterPresets t) {
         IntPtr value = new IntPtr(b->h);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = t;
@@ -624,7 +617,7 @@ internal unsafe partial class Module1 {
     [SecuritySafeCritical]
     [DebuggerStepThrough]
     internal static FilterPresetsRoot* Construct(FilterPresetsRoot* b) {
-        System.IntPtr value = (IntPtr)GCHandle.Alloc(null);
+        IntPtr value = (IntPtr)GCHandle.Alloc(null);
         b->h = (int)value.ToPointer();
         return b;
     }
@@ -652,15 +645,14 @@ internal unsafe partial class Module1 {
                 disposable.Dispose();
             }
 
-            GCHandle gchandle2 = GCHandle.FromIntPtr((IntPtr)(*(int*)b));
-            gchandle2.Free();
+            gchandle.Free();
             *(int*)b = 0;
         }
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsClosed(ZipArchiveM* b) {
-        return (byte)((ZipArchiveM*)(*(void**)b) == null ? 1 : 0) != 0;
+        return *(void**)b == null;
     }
 
     internal static MCEmailTransfer* Construct(MCEmailTransfer* b) {
@@ -718,9 +710,8 @@ internal unsafe partial class Module1 {
     internal static void Destruct(NewObjectTree* b) {}
 
     internal static int GetNextSelectedItem(CListCtrl* b, __POSITION** pos) {
-        uint num = (uint)((int)(*(int*)pos) - 1);
-        HWND__* hwnd = b->_mhWnd;
-        *(int*)pos = (int)(SendMessageA(hwnd, 4108U, num, 2) + 1);
+        uint num = (uint)(*(int*)pos - 1);
+        *(int*)pos = SendMessageA(b->_mhWnd, 4108U, num, 2) + 1;
         return (int)num;
     }
 

@@ -5,10 +5,8 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Interop;
 
-#pragma warning disable CA2101, SYSLIB1054, IDE0060, CA1901, CA1401, IDE1006, CA1067, IDE0300, CA2014, IDE0034, IDE1006, IDE1006
+#pragma warning disable CA2101, SYSLIB1054, IDE0060, CA1901, CA1401, IDE1006, CA1067, IDE0300, CA2014, IDE0034
 
 unsafe partial class Module1
 {
@@ -33,7 +31,7 @@ unsafe partial class Module1
 
 	internal static void SetXMLConfig(SLWPFWatermarkDlgHost* b, char* szXMLConfigStream, sbyte* strXMLDir, bool bDefaultEmpty)
 	{
-		var container = (CContainer*)GetContainer(b);
+		var container = GetContainer(b);
 		if (container != null)
 		{
 			SetXMLConfig(container, szXMLConfigStream, strXMLDir, bDefaultEmpty);
@@ -213,7 +211,7 @@ unsafe partial class Module1
 	{
 		if (msg != 135)
 		{
-			return new IntPtr(0);
+			return IntPtr.Zero;
 		}
 
 		handled = true;
@@ -230,8 +228,8 @@ unsafe partial class Module1
 			int dpiX = GetDeviceCaps(hdc, 88);
 			var dpiY = GetDeviceCaps(hdc, 90);
 			ReleaseDC(0, hdc);
-			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Width = (double)nWidth / (double)dpiX * 96.0;
-			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Height = (double)nHeight / (double)dpiY * 96.0;
+			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Width = (double)nWidth / dpiX * 96.0;
+			GetGrid((SLWPFDlgHostGridRoot*)((byte*)b + 12)).Height = (double)nHeight / dpiY * 96.0;
 			MoveWindow(*(int*)((byte*)b + 8), 0, 0, nWidth, nHeight, 0);
 		}
 	}
@@ -540,21 +538,18 @@ unsafe partial class Module1
 
 	internal static void WPFButtonClicked(object sender, MyPageEventArgs args)
 	{
-		var action = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Action);
-		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.ActionParam);
+		var action = (sbyte*)Marshal.StringToHGlobalAnsi(args.Action);
+		var ptr = (sbyte*)Marshal.StringToHGlobalAnsi(args.ActionParam);
 		PerformAction(action, ptr, 0);
-		var intPtr = new IntPtr(action);
-		Marshal.FreeHGlobal(intPtr);
-		var intPtr2 = new IntPtr(ptr);
-		Marshal.FreeHGlobal(intPtr2);
+		Marshal.FreeHGlobal((IntPtr)action);
+		Marshal.FreeHGlobal((IntPtr)ptr);
 	}
 
 	internal static void GetSearchString(ATL.CString* strValue)
 	{
-		var ptr = (sbyte*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(WPFPageHost.hostedPage.mc.SearchString);
+		var ptr = (sbyte*)Marshal.StringToHGlobalAnsi(WPFPageHost.hostedPage.mc.SearchString);
 		Assign(strValue, ptr);
-		var intPtr = new IntPtr(ptr);
-		Marshal.FreeHGlobal(intPtr);
+		Marshal.FreeHGlobal((IntPtr)ptr);
 	}
 
 	internal static void ClearSearchString()
@@ -568,12 +563,10 @@ unsafe partial class Module1
 		var deviceCaps = GetDeviceCaps(dC, 88);
 		var deviceCaps2 = GetDeviceCaps(dC, 90);
 		ReleaseDC(0, dC);
-		var num = nWidth;
-		WPFPageHost.hostedPage.Width = num;
-		var num2 = nHeight;
-		WPFPageHost.hostedPage.Height = num2;
-		((FrameworkElement)WPFPageHost.hostedPage.mc).Width = (int)((double)num / deviceCaps * 96.0);
-		((FrameworkElement)WPFPageHost.hostedPage.mc).Height = (int)((double)num2 / deviceCaps2 * 96.0);
+		WPFPageHost.hostedPage.Width = nWidth;
+		WPFPageHost.hostedPage.Height = nHeight;
+		((FrameworkElement)WPFPageHost.hostedPage.mc).Width = (int)((double)nWidth / deviceCaps * 96.0);
+		((FrameworkElement)WPFPageHost.hostedPage.mc).Height = (int)((double)nHeight / deviceCaps2 * 96.0);
 		MoveWindow(*(int*)b, 0, 0, nWidth, nHeight, 0);
 		WPFPageHost.hostedPage.mc.RefreshGUI();
 		UpdateWindow(*(int*)b);
@@ -581,103 +574,89 @@ unsafe partial class Module1
 
 	internal static void SetAlbumTree(HWND__* hWnd)
 	{
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.AlbumTree = intPtr;
+		WPFPageHost.hostedPage.mc.AlbumTree = new IntPtr(hWnd);
 	}
 
 	internal static void SetThumbsView(HWND__* hWnd)
 	{
 		GetParent(hWnd);
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.ThumbsView = intPtr;
+		WPFPageHost.hostedPage.mc.ThumbsView = new IntPtr(hWnd);
 	}
 
 	internal static void SetMetaView(HWND__* hWnd)
 	{
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.MetaView = intPtr;
+		WPFPageHost.hostedPage.mc.MetaView = new IntPtr(hWnd);
 	}
 
 	internal static void SetGeoViewDialogWnd(HWND__* hWnd)
 	{
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.GeoViewDialogWnd = intPtr;
+		WPFPageHost.hostedPage.mc.GeoViewDialogWnd = new IntPtr(hWnd);
 	}
 
 	internal static void SetTagsView(HWND__* hWnd)
 	{
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.TagsView = intPtr;
+		WPFPageHost.hostedPage.mc.TagsView = new IntPtr(hWnd);
 	}
 
 	internal static void SetFilterWindows(HWND__* hWnd, HWND__* hWndRight)
 	{
-		var intPtr = new IntPtr(hWnd);
-		WPFPageHost.hostedPage.mc.FilterWindow = intPtr;
-		var intPtr2 = new IntPtr(hWndRight);
-		WPFPageHost.hostedPage.mc.FilterWindowRight = intPtr2;
+		WPFPageHost.hostedPage.mc.FilterWindow = new IntPtr(hWnd);
+		WPFPageHost.hostedPage.mc.FilterWindowRight = new IntPtr(hWndRight);
 	}
 
 	internal static void SetTimeLineTree(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.TimeLineTree == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.TimeLineTree == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.TimeLineTree = intPtr;
+			WPFPageHost.hostedPage.mc.TimeLineTree = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetFilterView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.FilterView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.FilterView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.FilterView = intPtr;
+			WPFPageHost.hostedPage.mc.FilterView = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetWebView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.WebView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.WebView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.WebView = intPtr;
+			WPFPageHost.hostedPage.mc.WebView = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetWebLayoutView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.WebLayoutView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.WebLayoutView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.WebLayoutView = intPtr;
+			WPFPageHost.hostedPage.mc.WebLayoutView = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetCollagenView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.CollagenView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.CollagenView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.CollagenView = intPtr;
+			WPFPageHost.hostedPage.mc.CollagenView = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetFilteredIAView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.FilteredIAView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.FilteredIAView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.FilteredIAView = intPtr;
+			WPFPageHost.hostedPage.mc.FilteredIAView = new IntPtr(hWnd);
 		}
 	}
 
 	internal static void SetObjectTreeView(HWND__* hWnd)
 	{
-		if (WPFPageHost.hostedPage.mc.ObjectTreeView == new IntPtr(0))
+		if (WPFPageHost.hostedPage.mc.ObjectTreeView == IntPtr.Zero)
 		{
-			var intPtr = new IntPtr(hWnd);
-			WPFPageHost.hostedPage.mc.ObjectTreeView = intPtr;
+			WPFPageHost.hostedPage.mc.ObjectTreeView = new IntPtr(hWnd);
 		}
 	}
 
@@ -719,30 +698,24 @@ unsafe partial class Module1
 	internal static void SetConnectionString(sbyte* szDBFilePath, sbyte* szSQLDBName)
 	{
 		SetImgDBPath(szDBFilePath);
-		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
-		WPFPageHost.hostedPage.mc.ConnectionString = text;
+		WPFPageHost.hostedPage.mc.ConnectionString = new string(GetConnectionString(szDBFilePath, szSQLDBName));
 	}
 
 	internal static void SetImgVarsConnectionString(sbyte* szDBFilePath, sbyte* szSQLDBName, sbyte* szParsedImgVarsTableName)
 	{
 		SetImgVarsDBPath(szDBFilePath);
-		var text = new string(GetConnectionString(szDBFilePath, szSQLDBName));
-		WPFPageHost.hostedPage.mc.ImgVarsConnectionString = text;
-		var text2 = new string(szParsedImgVarsTableName);
-		WPFPageHost.hostedPage.mc.ImgVarsParsedTableName = text2;
+		WPFPageHost.hostedPage.mc.ImgVarsConnectionString = new string(GetConnectionString(szDBFilePath, szSQLDBName));
+		WPFPageHost.hostedPage.mc.ImgVarsParsedTableName = new string(szParsedImgVarsTableName);
 	}
 
 	internal static void SetDataPath(sbyte* Directory)
 	{
-		var text = new string(Directory);
-		WPFPageHost.hostedPage.mc.DataPath = text;
+		WPFPageHost.hostedPage.mc.DataPath = new string(Directory);
 	}
 
 	internal static void SetProduct(sbyte* Product, sbyte* Version)
 	{
-		var text = new string(Product);
-		var text2 = new string(Version);
-		WPFPageHost.hostedPage.mc.SetProduct(text, text2);
+		WPFPageHost.hostedPage.mc.SetProduct(new string(Product), new string(Version));
 	}
 
 	internal static void bbs(sbyte* Keys, int nDemoYear, int nDemoMonth, int nDemoDay)
@@ -761,32 +734,27 @@ unsafe partial class Module1
 
 	internal static void SetImgDBPath(sbyte* DataBase)
 	{
-		var text = new string(DataBase);
-		WPFPageHost.hostedPage.mc.ImgDBPath = text;
+		WPFPageHost.hostedPage.mc.ImgDBPath = new string(DataBase);
 	}
 
 	internal static void SetImgVarsDBPath(sbyte* DataBase)
 	{
-		var text = new string(DataBase);
-		WPFPageHost.hostedPage.mc.ImgVarsDBPath = text;
+		WPFPageHost.hostedPage.mc.ImgVarsDBPath = new string(DataBase);
 	}
 
 	internal static void SetInstalledFontNames(sbyte* szFonts)
 	{
-		var text = new string(szFonts);
-		WPFPageHost.hostedPage.mc.InstalledFontNames = text;
+		WPFPageHost.hostedPage.mc.InstalledFontNames = new string(szFonts);
 	}
 
 	internal static void SetMostRecentDirs(sbyte* DirsXML)
 	{
-		var text = new string(DirsXML);
-		WPFPageHost.hostedPage.mc.MostRecentDirs = text;
+		WPFPageHost.hostedPage.mc.MostRecentDirs = new string(DirsXML);
 	}
 
 	internal static void SetMostRecentPages(sbyte* PagesXML)
 	{
-		var text = new string(PagesXML);
-		WPFPageHost.hostedPage.mc.MostRecentPages = text;
+		WPFPageHost.hostedPage.mc.MostRecentPages = new string(PagesXML);
 	}
 
 	internal static void RebuildIndex()
@@ -795,8 +763,7 @@ unsafe partial class Module1
 	}
 	internal static void SetCurrentPageInfo(sbyte* strPage, bool bHasLocalLayout, bool bShowLayoutTemplate)
 	{
-		var text = new string(strPage);
-		WPFPageHost.hostedPage.mc.UI_SetCurrentPageInfo(text, bHasLocalLayout, bShowLayoutTemplate);
+		WPFPageHost.hostedPage.mc.UI_SetCurrentPageInfo(new string(strPage), bHasLocalLayout, bShowLayoutTemplate);
 	}
 
 	internal static void SetPageAlignment(int nAlignH, int nAlignV)
@@ -896,8 +863,7 @@ unsafe partial class Module1
 
 	internal static void SetImageArchiveFlatMode(int Mode)
 	{
-		var b = (byte)((Mode != 0) ? 1 : 0);
-		WPFPageHost.hostedPage.mc.ImageArciveFlatMode = (b != 0);
+		WPFPageHost.hostedPage.mc.ImageArciveFlatMode = Mode != 0;
 	}
 
 	internal static void OpenWelcomeDemoDialog()
@@ -922,8 +888,7 @@ unsafe partial class Module1
 
 	internal static void SetProfileWebAddress(sbyte* szURL, bool bOpenLocal, bool bOpenWWW)
 	{
-		var text = new string(szURL);
-		WPFPageHost.hostedPage.mc.ProfileWebAddress = text;
+		WPFPageHost.hostedPage.mc.ProfileWebAddress = new string(szURL);
 		WPFPageHost.hostedPage.mc.ProfileBrowseLocal = bOpenLocal;
 		WPFPageHost.hostedPage.mc.ProfileBrowseWWW = bOpenWWW;
 	}
